@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using PwdMgrCsCore.Data;
+
+namespace PwdMgrAuthenticator.Data
+{
+    public static class QRAuthCtrl
+    {
+        /// <summary>
+        /// Loads the user's registered authenticators from the native cache; it succeeds only if
+        /// the cached userid matches (ignoring case) and at least one authenticator is imported.
+        /// </summary>
+        static public bool GetAuthenticators(
+            string onegate_userid, 
+            out StringBuilder userInfo, 
+            out List<PwdMgrCsCore.Data.DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance> authenticators)
+        {
+            userInfo = new StringBuilder();
+            authenticators = new List<PwdMgrCsCore.Data.DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance>();
+
+            System.Diagnostics.Trace.WriteLine(onegate_userid, "Authenticator information.");
+
+            if (string.IsNullOrEmpty(onegate_userid)  == true)
+            {
+                return false;
+            }
+
+
+            try
+            {
+                var sbResJson = new StringBuilder();
+
+                if (WrapForCS.DesktopSsoCtrlWrap.GetAuthenticatorInfo(onegate_userid, sbResJson) == false)
+                {
+                    return false;
+                }
+
+                if (DebugCtrl.OutputDebugLog)
+                {
+                    System.Diagnostics.Trace.WriteLine(sbResJson.ToString(), " ");
+                }
+
+                var resObj = JObject.Parse(sbResJson.ToString());
+
+                if (resObj == null || resObj.Type != JTokenType.Object)
+                {
+                    return false;
+                }
+
+                var userId = JsonDataCtrl.GetString(resObj, "userid");
+                var employee_id = JsonDataCtrl.GetString(resObj, "employee_id");
+
+                if ( string.Compare(onegate_userid, userId, true) != 0 )
+                {
+                    System.Diagnostics.Trace.WriteLine(onegate_userid, " The cache userid value is different.");
+                    return false;
+                }
+
+                System.Diagnostics.Trace.WriteLine(userId, " userid");
+                System.Diagnostics.Trace.WriteLine(employee_id, " employee_id");
+
+                var authenticatorsObj = resObj["authenticators"];
+
+                if (authenticatorsObj == null || authenticatorsObj.Type != JTokenType.Array)
+                {
+                    return false;
+                }
+
+                var i = -1;
+
+                // Each element is cast to JObject; a non-object element throws outside the inner
+                // try and fails the whole call.
+                foreach ( JObject authenticatorObj in authenticatorsObj )
+                {
+                    i++;
+
+                    try
+                    {
+
+                        var authenticator = new PwdMgrCsCore.Data.DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance();
+
+                        authenticator.apid = JsonDataCtrl.GetString(authenticatorObj, "apid");
+
+                        // Entries without an apid are skipped; entries whose public key fails to
+                        // import are logged by index and skipped.
+                        if (string.IsNullOrEmpty(authenticator.apid) )
+                        {
+                            continue;
+                        }
+
+                        authenticator.nickname = JsonDataCtrl.GetString(authenticatorObj, "nickname");
+
+                        var szPublicKey = JsonDataCtrl.GetString(authenticatorObj, "publicKey");
+
+                        authenticator.ImportRSAPublicKeyBase64(szPublicKey);
+
+                        authenticators.Add(authenticator);
+                    }
+                    catch( Exception ex)
+                    {
+                        System.Diagnostics.Trace.WriteLine( ex.Message, " Authenticator import error." + i.ToString() + ": ");
+                    }
+                }
+
+                if(authenticators.Count == 0 )
+                {
+                    return false;
+                }
+
+                var userInfoObj = new JObject();
+
+                userInfoObj["userid"] = userId;
+                userInfoObj["employee_id"] = employee_id;
+
+                userInfo.Append(JsonConvert.SerializeObject(userInfoObj, Formatting.None));
+
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+
+        }
+
+        /// <summary>
+        /// Encrypts the PIN once per authenticator with its apid and expiration, then gzips the
+        /// JSON and returns it as Base64 for the QR code. An empty list yields an empty secret
+        /// array instead of an error.
+        /// </summary>
+        static public string CreateQRString(
+            List<PwdMgrCsCore.Data.DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance> authenticators,
+            string pin,
+            long expiration_unixtime)
+        {
+            if(authenticators == null )
+            {
+                throw new Exception("Authenticator is not registered.");
+            }
+
+            var secret = new JArray();
+
+            foreach ( var authenticator in authenticators)
+            {
+                var szEncryptedPin = PwdMgrCsCore.Data.DesktopSsoDataCtrl.QRMessage.Pin.EncryptionWithEasyAES(
+                    authenticator,
+                    authenticator.apid,
+                    pin,
+                    expiration_unixtime);
+
+                var oneSecret = new JObject();
+
+                oneSecret["apid"] = authenticator.apid;
+                oneSecret["pin"] = szEncryptedPin;
+
+                secret.Add( oneSecret );
+            }
+
+            var message = new JObject
+            {
+                ["secret"] = secret,
+                ["expiration"] = expiration_unixtime
+            };
+
+            return DesktopSsoDataCtrl.GzipCtrl.CompressToBase64( JsonConvert.SerializeObject(message, Formatting.None));
+        }
+    }
+}

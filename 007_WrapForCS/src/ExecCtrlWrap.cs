@@ -1,0 +1,9 @@
+namespace WrapForCS
+{
+    /// <summary>
+    /// Declares no members; it can be instantiated, but it exposes no operations.
+    /// </summary>
+    public class ExecCtrlWrap
+    {
+    }
+}
