@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Diagnostics;
 using System.IO;
+using WrapForCS;
 
 namespace PwdMgrWebview2
 {

@@ -358,7 +358,7 @@ namespace PwdMgrAuthenticator
                     });
                 }
             });
-            ActiveWindowCtrl.ActivatePreviousProcess(WinHandle);
+            UtilWrap.FocusWindow(WinHandle);
         }
 
         private void DoOneGateCodeLogin()

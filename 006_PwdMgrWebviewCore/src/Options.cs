@@ -109,7 +109,7 @@ namespace PwdMgrWebviewCore
                 // the process bitness.
                 using (RegistryKey reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 {
-                    using (RegistryKey subReg = reg.OpenSubKey(@"SOFTWARE\Talvora Systems K.K.\Soliton PasswordManager"))
+                    using (RegistryKey subReg = reg.OpenSubKey(@"SOFTWARE\Talvora Systems K.K.\Talvora PasswordManager"))
                     {
                         if(subReg == null)
                         {

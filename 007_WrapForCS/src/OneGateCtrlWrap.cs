@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace WrapForCS
 {
@@ -23,6 +24,42 @@ namespace WrapForCS
             [MarshalAs(UnmanagedType.U1)] bool req_online)
         {
             return OneGateCtrl.OneGateCtrl.ForceAuth(timeout, req_online);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool CreateWebAPIUserAgent(StringBuilder userAgent)
+        {
+            return OneGateCtrl.OneGateCtrl.CreateWebAPIUserAgent(userAgent);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool GetAuthenticatedUserInfo(StringBuilder userInfo)
+        {
+            return OneGateCtrl.OneGateCtrl.GetAuthenticatedUserInfo(userInfo);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool GetTenantHost(StringBuilder host)
+        {
+            return OneGateCtrl.OneGateCtrl.GetTenantHost(host);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool ChangeOneGatePassword(string param, StringBuilder msg, StringBuilder reason)
+        {
+            return OneGateCtrl.OneGateCtrl.ChangeOneGatePassword(param, msg, reason);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool LoadOneGateUserData(string key, string req, StringBuilder res, StringBuilder rsp)
+        {
+            return OneGateCtrl.OneGateCtrl.LoadOneGateUserData(key, req, res, rsp);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool UpdateOneGateUserData(string key, string req, StringBuilder msg, StringBuilder rsp)
+        {
+            return OneGateCtrl.OneGateCtrl.UpdateOneGateUserData(key, req, msg, rsp);
         }
     }
 }

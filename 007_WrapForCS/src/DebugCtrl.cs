@@ -1,11 +1,10 @@
 using System;
-using System.Windows;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
 
-namespace PwdMgrWebview2
+namespace WrapForCS
 {
     public class DebugTraceListener : TextWriterTraceListener
     {
@@ -28,10 +27,40 @@ namespace PwdMgrWebview2
         }
     }
 
-    static class DebugCtrl
+    /// <summary>
+    /// Debug switches and the log of every program, read from one registry key. The log file is
+    /// named after the running program.
+    /// </summary>
+    public static class DebugCtrl
     {
         public static bool OutputDebugLog;
         public static bool WebViewDebugMode;
+        public static bool OutputDetailData;
+        public static bool DebugDoNotCheckArguments;
+        public static bool EnableUITest;
+        public static bool DebugOfflineLogin;
+        public static string TestUserName = string.Empty;
+        private static string DebugUserDataPath = string.Empty;
+
+        /// <summary>
+        /// The user data that UI test mode uses in place of the signed-in user's, or empty.
+        /// </summary>
+        public static string GetDebugUserData()
+        {
+            try
+            {
+                return File.ReadAllText(DebugUserDataPath);
+            }
+            catch
+            {
+                return string.Empty;
+            }
+        }
+
+        private static bool GetSwitch(RegistryKey key, string name)
+        {
+            return key.GetValue(name) is int value && value > 0;
+        }
         public static void InitDebugLogger()
         {
             try
@@ -51,6 +80,10 @@ namespace PwdMgrWebview2
             // Reset first, so every early return or failure leaves both flags off.
             OutputDebugLog = false;
             WebViewDebugMode = false;
+            OutputDetailData = false;
+            DebugDoNotCheckArguments = false;
+            EnableUITest = false;
+            DebugOfflineLogin = false;
 
             try
             {
@@ -62,6 +95,12 @@ namespace PwdMgrWebview2
                     {
                         return false;
                     }
+                    OutputDetailData = GetSwitch(debugKey, "OutputDetailData");
+                    DebugDoNotCheckArguments = GetSwitch(debugKey, "DoNotCheckArguments");
+                    EnableUITest = GetSwitch(debugKey, "EnableUITest");
+                    DebugOfflineLogin = GetSwitch(debugKey, "DebugOfflineLogin");
+                    TestUserName = debugKey.GetValue("TestUserName") as string ?? string.Empty;
+                    DebugUserDataPath = debugKey.GetValue("DebugUserDataPath") as string ?? string.Empty;
                     // A missing or non-DWORD OutputLog throws and leaves logging off.
                     int outputLog = (int)debugKey.GetValue("OutputLog");
                     if (outputLog < 1)
@@ -81,7 +120,7 @@ namespace PwdMgrWebview2
                     {
                         outputPath = System.Environment.GetEnvironmentVariable("SystemDrive");
                     }
-                    outputPath = Path.Combine(outputPath, @"DebugSSO\PwdMgrWebview2.log");
+                    outputPath = Path.Combine(outputPath, @"DebugSSO\" + Process.GetCurrentProcess().ProcessName + ".log");
                     // 上限以上のログは退避
                     try
                     {

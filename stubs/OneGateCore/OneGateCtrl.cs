@@ -1,0 +1,194 @@
+// Stand-in for the OneGate sign-in service of the product's native core: see StubState.cs.
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace OneGateCtrl
+{
+    public static class OneGateCtrl
+    {
+        private static readonly string[] BaseKeys = { "override" };
+
+        public static bool Logout()
+        {
+            try
+            {
+                StubState.Delete("session.json");
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public static bool ForceAuth(uint timeout, bool req_online)
+        {
+            var session = StubState.Session();
+            if (session == null || StubState.User((string)session["userid"]) == null)
+            {
+                return false;
+            }
+            return !(req_online && StubState.Flag(session, "is_offline_login"));
+        }
+
+        public static bool CreateWebAPIUserAgent(StringBuilder sb)
+        {
+            var asm = typeof(OneGateCtrl).Assembly.GetName();
+            sb.Clear().Append($"PwdMgr/{asm.Version} ({RuntimeInformation.OSDescription}; {RuntimeInformation.OSArchitecture}; {Environment.MachineName})");
+            return true;
+        }
+
+        public static bool GetAuthenticatedUserInfo(StringBuilder sb)
+        {
+            try
+            {
+                var session = StubState.Session();
+                if (session == null)
+                {
+                    return false;
+                }
+                var user = StubState.User((string)session["userid"]);
+                if (user == null)
+                {
+                    return false;
+                }
+                var info = new JObject();
+                foreach (var prop in StubState.Public(user).Properties())
+                {
+                    if (prop.Value.Type != JTokenType.Array && !prop.Name.EndsWith("_sso") && !prop.Name.EndsWith("_sso_personal"))
+                    {
+                        info[prop.Name] = prop.Value;
+                    }
+                }
+                info["is_offline_login"] = StubState.Flag(session, "is_offline_login");
+                info["is_desktop_sso"] = StubState.Flag(session, "is_desktop_sso");
+                sb.Clear().Append(StubState.ToJson(info));
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public static bool GetTenantHost(StringBuilder sb)
+        {
+            var tenant = (string)StubState.Core()["tenant"];
+            if (string.IsNullOrEmpty(tenant))
+            {
+                return false;
+            }
+            sb.Clear().Append(tenant);
+            return true;
+        }
+
+        public static bool ChangeOneGatePassword(string param, StringBuilder msg, StringBuilder reason)
+        {
+            try
+            {
+                var session = StubState.Session();
+                if (session == null)
+                {
+                    reason.Clear().Append(StubState.ToJson(new JObject { ["reason_msg"] = "Not signed in.", ["is_invalid_session"] = true }));
+                    return false;
+                }
+                var userid = (string)session["userid"];
+                var user = StubState.User(userid);
+                var req = JObject.Parse(param);
+                if (user == null || (string)user["password"] != (string)req["oldPassword"])
+                {
+                    msg.Clear().Append("Failed to change the password.");
+                    reason.Clear().Append(StubState.ToJson(new JObject { ["reason_msg"] = "The current password is wrong.", ["is_invalid_session"] = false }));
+                    return false;
+                }
+                if (string.IsNullOrEmpty((string)req["newPassword"]))
+                {
+                    msg.Clear().Append("Failed to change the password.");
+                    reason.Clear().Append(StubState.ToJson(new JObject { ["reason_msg"] = "The new password is empty.", ["is_invalid_session"] = false }));
+                    return false;
+                }
+                user["password"] = (string)req["newPassword"];
+                StubState.Write(StubState.UserFile(userid), user);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                msg.Clear().Append(ex.Message);
+                return false;
+            }
+        }
+
+        public static bool LoadOneGateUserData(string key, string req, StringBuilder res, StringBuilder rsp)
+        {
+            try
+            {
+                var userid = (string)JObject.Parse(key)["onegate_user"];
+                var user = StubState.User(userid);
+                if (user == null)
+                {
+                    rsp.Clear().Append(StubState.ToJson(new JObject { ["succeeded"] = false, ["message"] = "Unknown user: " + userid }));
+                    return false;
+                }
+                var categories = ((JArray)JObject.Parse(req)["category"] ?? new JArray()).Select(c => (string)c).ToList();
+                var data = StubState.Public(user);
+                foreach (var prop in data.Properties().ToList())
+                {
+                    bool isCategory = prop.Name.EndsWith("_sso") || prop.Name.EndsWith("_sso_personal");
+                    if (isCategory && !categories.Contains(prop.Name))
+                    {
+                        prop.Remove();
+                    }
+                }
+                res.Clear().Append(StubState.ToJson(data));
+                rsp.Clear().Append(StubState.ToJson(new JObject { ["succeeded"] = true, ["message"] = string.Empty, ["crypto_errors"] = new JArray() }));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                rsp.Clear().Append(StubState.ToJson(new JObject { ["succeeded"] = false, ["message"] = ex.Message }));
+                return false;
+            }
+        }
+
+        public static bool UpdateOneGateUserData(string key, string req, StringBuilder msg, StringBuilder rsp)
+        {
+            try
+            {
+                var userid = (string)JObject.Parse(key)["onegate_user"];
+                var session = StubState.Session();
+                var user = StubState.User(userid);
+                if (session == null || (string)session["userid"] != userid || user == null)
+                {
+                    msg.Clear().Append("The session is not valid.");
+                    rsp.Clear().Append(StubState.ToJson(new JObject { ["is_invalid_session"] = true, ["message"] = "The session is not valid.", ["reason_msg"] = userid }));
+                    return false;
+                }
+                if (StubState.Flag(session, "is_offline_login"))
+                {
+                    msg.Clear().Append("Signed in offline.");
+                    rsp.Clear().Append(StubState.ToJson(new JObject { ["is_offline_login"] = true, ["message"] = "Data cannot be saved while signed in offline." }));
+                    return false;
+                }
+                foreach (var prop in JObject.Parse(req).Properties())
+                {
+                    if (!BaseKeys.Contains(prop.Name) && prop.Name != "smarton_user_id" && prop.Name != "last_updated")
+                    {
+                        user[prop.Name] = prop.Value;
+                    }
+                }
+                user["last_updated"] = StubState.Now();
+                StubState.Write(StubState.UserFile(userid), user);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                msg.Clear().Append(ex.Message);
+                rsp.Clear().Append(StubState.ToJson(new JObject { ["is_connection_failed"] = true, ["message"] = ex.Message }));
+                return false;
+            }
+        }
+    }
+}
