@@ -34,7 +34,7 @@ namespace PwdMgrCsCore.Data
             return default_value;
         }
 
-        public static long GetInt64(JObject elm, string name, long default_value)
+        public static long GetInt64(JObject elm, string name, long default_value = 0)
         {
             try
             {
@@ -48,7 +48,7 @@ namespace PwdMgrCsCore.Data
             return default_value;
         }
 
-        public static string GetString(JObject elm, string name, string default_value)
+        public static string GetString(JObject elm, string name, string default_value = "")
         {
             try
             {
@@ -62,7 +62,7 @@ namespace PwdMgrCsCore.Data
             return default_value;
         }
 
-        public static bool GetBool(JObject elm, string name, bool default_value)
+        public static bool GetBool(JObject elm, string name, bool default_value = false)
         {
             try
             {
