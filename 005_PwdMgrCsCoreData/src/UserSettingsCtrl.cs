@@ -257,7 +257,8 @@ namespace PwdMgrCsCore.Data
                     elm_json["override"] = true;
                 }
                 elm_json["smarton_user_id"] = user_info.username;
-                elm_json["last_updated"] = this.last_updated;
+                // Written as Unix seconds, the form FromJsonObj reads (DateTime(0) means none).
+                elm_json["last_updated"] = this.last_updated.Ticks == 0 ? 0 : new DateTimeOffset(this.last_updated).ToUnixTimeSeconds();
 
                 // Only the groups whose flag is set are written. With NONE, only the user id,
                 // timestamp and optional override are sent.
