@@ -136,7 +136,8 @@ namespace PwdMgrCsCore.Data
 		/// </summary>
 		public class Param
 		{
-			// Step types kept in action, in the order of the step-type list of the settings program.
+			// Step types kept in action, in the order of the step-type list of the settings program
+			// (input, user name, password, wait = 3).
 			private const int ACTION_INPUT = 0;
 			private const int ACTION_USERNAME = 1;
 			private const int ACTION_PASSWORD = 2;
