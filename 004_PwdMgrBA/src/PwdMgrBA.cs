@@ -79,6 +79,7 @@ namespace PwdMgrBA
             catch (Exception e)
             {
                 Engine.Log(LogLevel.Verbose, "Exception: " + e.Message + " hr: " + e.HResult);
+                Engine.Quit((int)Model.MsiResult.ERROR_INSTALL_FAILURE);
             }
         }
 

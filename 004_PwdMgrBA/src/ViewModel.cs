@@ -111,6 +111,7 @@ namespace PwdMgrBA
                 PwdMgrBA.Model.Result = (int)Model.MsiResult.ERROR_INSTALL_FAILURE;
                 PwdMgrBA.Model.Engine.Log(LogLevel.Error, string.Format("\tFailure DetectComplete: status = {0}", e.Status));
                 PwdMgrBA.Dispatcher.InvokeShutdown();
+                return;
             }
 
             if (!IsBundle)

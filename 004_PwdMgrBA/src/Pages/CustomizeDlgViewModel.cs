@@ -28,7 +28,7 @@ namespace PwdMgrBA.Pages
 				{
 					installAuth = value;
                     PwdMgrBA.mainWindow.InstallAuth = value?1:0;
-					OnPropertyChanged("installAuth");
+					OnPropertyChanged("InstallAuth");
 				}
 			}
 		}

@@ -41,7 +41,7 @@ namespace PwdMgrBA.Pages
 				{
 					installDir = value;
                     PwdMgrBA.mainWindow.InstallDir = value;
-					OnPropertyChanged("installDir");
+					OnPropertyChanged("InstallDir");
 				}
 			}
 		}
