@@ -78,7 +78,7 @@ namespace BurnStandIn
         public int Run(IBootstrapperApplication application)
         {
             Application = application;
-            Call(() => application.OnStartup());
+            application.OnStartup();
             ProcessRequests();
             Call(() =>
             {
