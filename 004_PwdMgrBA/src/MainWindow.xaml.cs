@@ -178,6 +178,8 @@ namespace PwdMgrBA
         private void OnCancel(object sender, RoutedEventArgs e)
         {
             PwdMgrBA.Model.Result = (int)Model.MsiResult.ERROR_INSTALL_USEREXIT;
+            // A detection that completes after a cancel opens no wizard.
+            detected = true;
             ShowComplete();
         }
 

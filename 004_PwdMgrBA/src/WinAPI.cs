@@ -78,9 +78,17 @@ namespace PwdMgrBA
         [DllImport("user32.dll")]
         public static extern nint CallNextHookEx(nint hhk, int nCode, nint wParam, nint lParam);
 
-        // 64-bit entry point; GWLP_HINSTANCE is a pointer-sized value.
+        [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
+        private static extern int GetWindowLong32(nint hWnd, int nIndex);
+
         [DllImport("user32.dll", EntryPoint = "GetWindowLongPtrW")]
-        public static extern nint GetWindowLong(nint hWnd, int nIndex);
+        private static extern nint GetWindowLongPtr(nint hWnd, int nIndex);
+
+        // 32-bit user32 has no GetWindowLongPtrW.
+        public static nint GetWindowLong(nint hWnd, int nIndex)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr(hWnd, nIndex) : GetWindowLong32(hWnd, nIndex);
+        }
 
         [DllImport("kernel32.dll")]
         public static extern uint GetCurrentThreadId();
