@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using PwdMgrCsCore.Data;
+using WrapForCS;
 using PwdMgrAuthenticator.Properties;
 
 namespace PwdMgrAuthenticator.Data

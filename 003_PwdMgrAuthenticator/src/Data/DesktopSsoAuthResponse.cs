@@ -1,5 +1,5 @@
 using PwdMgrCsCore.Data;
-using PwdMgrCsCore.Data.OsAccountData;
+using static PwdMgrCsCore.Data.OsAccountData;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

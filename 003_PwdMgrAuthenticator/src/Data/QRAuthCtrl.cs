@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using PwdMgrCsCore.Data;
+using WrapForCS;
 
 namespace PwdMgrAuthenticator.Data
 {

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using PwdMgrCsCore.Data;
+using WrapForCS;
 using static PwdMgrAuthenticator.Data.SettingsCtrl.Instance;
 
 using PwdMgrAuthenticator.Properties;

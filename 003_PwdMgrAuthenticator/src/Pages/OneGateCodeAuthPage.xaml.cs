@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SysCtrl = PwdMgrAuthenticator.Controllers.SystemCtrl;
-using DbgMsgCtrl = PwdMgrAuthenticator.Controllers.DebugMessage;
 
 namespace PwdMgrAuthenticator.Pages
 {

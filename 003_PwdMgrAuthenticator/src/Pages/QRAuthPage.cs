@@ -446,15 +446,15 @@ namespace PwdMgrAuthenticator.Pages
             // from the next one. When nowExpiration is 0 (before any QR code), every attempt
             // counts as expired.
             bool expired = nowExpiration < timeOffset.ToUnixTimeSeconds();
-            EventLogCtrl.EventId eventId = EventLogCtrl.EventId.WinAccountLinkOKId;
-            EventLogCtrl.EventType eventType = EventLogCtrl.EventType.EVENTLOG_INFORMATION_TYPE;
+            EventLogCtrl.EventId eventId = EventLogCtrl.EventId.MSG_PASSWORDMANAGER_OFFLINE_QR_AUTH_SUCCEEDED;
+            EventLogCtrl.EventType eventType = EventLogCtrl.EventType.Information;
             // When the list is empty, the QR code was drawn for an empty device, so no PIN is
             // accepted even if it matches.
             if ((authenticators.Count == 0) || 
                 (String.Compare(nowPin, pin, false) != 0) || expired)
             {
-                eventId = EventLogCtrl.EventId.WinAccountLinkNGId;
-                eventType = EventLogCtrl.EventType.EVENTLOG_WARNING_TYPE;
+                eventId = EventLogCtrl.EventId.MSG_PASSWORDMANAGER_OFFLINE_QR_AUTH_FAILED;
+                eventType = EventLogCtrl.EventType.Warning;
 
                 if (expired == true)
                 {

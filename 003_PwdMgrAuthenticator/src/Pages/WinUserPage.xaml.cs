@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+using WrapForCS;
 
 namespace PwdMgrAuthenticator.Pages
 {
