@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Controls;
 using PwdMgrSettings.Data;
@@ -147,7 +146,7 @@ public partial class DesktopSsoPage
                 // in-memory settings reflect what was persisted.
                 SettingsCtrl.GetInstance().SetSsoDesktopPersonalData(settings);
 
-                UserSettingsCtrl.DATA_CATEGORY data_category = UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO_SETTING;
+                UserSettingsCtrl.DATA_CATEGORY data_category = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO;
                 SettingsCtrl.Instance settingsCtrl = SettingsCtrl.GetInstance();
                 settingsCtrl.SaveOneGateUserData(data_category);
                 settingsCtrl.LoadOneGateUserData(data_category);
@@ -240,8 +239,7 @@ public partial class DesktopSsoPage
         }
 
         if(MsgBoxWindow.ShowMessageBox(Window.GetWindow(this), Properties.Resources.RcStrMsgRemoveSelectedItem,
-                                       MessageBoxButton.YesNo, MessageBoxImage.Question,
-                                       MessageBoxResult.None)
+                                       MessageBoxButton.YesNo, MessageBoxImage.Question)
            != MessageBoxResult.Yes) {
             return;
         }
@@ -596,8 +594,7 @@ public partial class DesktopSsoPage
         // 編集中なので、確認ダイアログ表示
         if(IsEditing()) {
             if(MsgBoxWindow.ShowMessageBox(MainWindow.GetWindow(), Properties.Resources.RcStrWarningLeaveEditPage,
-                                           MessageBoxButton.YesNo, MessageBoxImage.Warning,
-                                           MessageBoxResult.None)
+                                           MessageBoxButton.YesNo, MessageBoxImage.Warning)
                == MessageBoxResult.No) {
                 return false; // キャンセル
             }

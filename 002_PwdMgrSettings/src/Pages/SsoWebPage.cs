@@ -99,7 +99,7 @@ namespace PwdMgrSettings.Pages {
 			// Saving runs off the UI thread, so every UI call below is marshalled back through
 			// Dispatcher.Invoke.
 			await Task.Run(() => {
-				var categoty = UserSettingsCtrl.DATA_CATEGORY.DATA_CATEGORY_SSO;
+				var categoty = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
 				try {
 					var list = new List<SsoWebListItem>();
 					foreach (SsoWebListItem item in itemList) {

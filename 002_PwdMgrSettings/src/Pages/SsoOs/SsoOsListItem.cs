@@ -1,4 +1,4 @@
-using PwdMgrCsCore.Data.OsAccountData;
+using static PwdMgrCsCore.Data.OsAccountData;
 using PwdMgrSettings.Data;
 using System;
 
@@ -86,17 +86,17 @@ namespace PwdMgrSettings.Pages.SsoOs
         }
 
         /// <summary>
-        /// WARNING gives the warning icon, NONE gives no icon, and any other status gives the error
-        /// icon.
+        /// NeedToChangePwd gives the warning icon, Default gives no icon, and any other status gives
+        /// the error icon.
         /// </summary>
         private System.Windows.Media.Imaging.BitmapImage? GetStatusIcon()
         {
             var status = ssoData.GetParamStatus(true);
-            if (status == EDIT_PARAM_STATUS.WARNING)
+            if (status == EDIT_PARAM_STATUS.NeedToChangePwd)
             {
                 return StaticImages.GetWarningIcon();
             }
-            if (status == EDIT_PARAM_STATUS.NONE)
+            if (status == EDIT_PARAM_STATUS.Default)
             {
                 return null;
             }

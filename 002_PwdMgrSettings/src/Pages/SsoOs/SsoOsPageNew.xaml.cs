@@ -1,6 +1,7 @@
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Data;
 using PwdMgrSettings.Properties;
+using System;
 using System.Windows;
 using System.Windows.Navigation;
 using static PwdMgrSettings.Controls.ParamTextBox;

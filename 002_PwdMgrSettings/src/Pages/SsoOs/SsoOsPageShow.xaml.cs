@@ -1,6 +1,7 @@
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Controls;
 using PwdMgrSettings.Data;
+using System;
 using System.Windows;
 using System.Windows.Navigation;
 

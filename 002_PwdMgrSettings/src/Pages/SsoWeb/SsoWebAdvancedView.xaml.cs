@@ -111,8 +111,7 @@ namespace PwdMgrSettings.Pages.SsoWeb
 				}
 				var param = button_ctrl.DataContext as SsoWebViewModel.Param;
 				var action_type = param.action_type.Value;
-				// A new row has no action type (0 is not a member of the enum), so there is
-				// nothing to pick for.
+				// A new row has no action type (None), so there is nothing to pick for.
 				if (action_type == default(SsoWebConstants.ACTION_TYPE))
 				{
 					return;

@@ -56,8 +56,9 @@ namespace PwdMgrSettings.Pages.SsoWeb
 		public enum ACTION_TYPE
 		{
 			/// <summary>
-			/// Starts at 1 so default 0 means "no type chosen" for a new row.
+			/// The default 0: no type chosen yet for a new row.
 			/// </summary>
+			None = 0,
 			Input = 1,
 			Button,
 			Select,

@@ -106,13 +106,13 @@ namespace PwdMgrSettings.Pages.SsoWeb
 		private BitmapImage? GetStatusIcon()
 		{
 			var status = ssoData.GetParamStatus(true);
-			// CanOnlyPost and DoNothing succeed but show a warning; Perfect shows no icon; any
-			// other status shows the error icon.
-			if (status == WebSsoData.EDIT_PARAM_STATUS.Success_CanOnlyPost || status == WebSsoData.EDIT_PARAM_STATUS.Success_DoNothing)
+			// A missing password or other missing input shows a warning; Default shows no icon;
+			// any other status shows the error icon.
+			if (status == WebSsoData.EDIT_PARAM_STATUS.NeedToChangePwd || status == WebSsoData.EDIT_PARAM_STATUS.NeedToUpdate)
 			{ // ステータス警告
 				return StaticImages.GetWarningIcon();
 			}
-			else if (status == WebSsoData.EDIT_PARAM_STATUS.Success_Perfect)
+			else if (status == WebSsoData.EDIT_PARAM_STATUS.Default)
 			{ // ステータス正常
 				return null;
 			}

@@ -29,8 +29,8 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 		this.Loaded += Page_Loaded;
 		this.Unloaded += Page_Unloaded;
 
-		// change of url
-		viewModel.url.PropertyChanged += (_, e) => {
+		// change of name
+		viewModel.name.PropertyChanged += (_, e) => {
 			SsoName.Text = viewModel.name.Value;
 		};
 		viewModel.url.PropertyChanged += (_, e) => {
@@ -68,7 +68,8 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 	/// リストアイテムからページに読み込む
 	/// </summary>
 	/// <param name="item"></param>
-	public void InitPage(SsoWebListItem item)
+	/// <param name="notFocus">true keeps the focus where it is</param>
+	public void InitPage(SsoWebListItem item, bool notFocus = false)
 	{
         // The view model is cleared before loading, so parameters from an earlier entry cannot
         // leak into this one.
@@ -120,12 +121,12 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 			{
 				SsoParamUserPassword.Text = userPassword.value.GetText();
 			}
-			ChangeSettingMode(SSO_TYPE.BASIC);
+			ChangeSettingMode(SSO_TYPE.BasicAuth);
 		}
 		else
         {
             BasicSsoEnableSetting.IsChecked = false;
-			if(item.ssoData.form_settings.type == SSO_TYPE.FORM_SIMPLE)
+			if(item.ssoData.form_settings.type == SSO_TYPE.InputSimpleForm)
 			{
 				Trace.WriteLine($"SsoWebPageEdit: Simple form authentication");
 
@@ -144,7 +145,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 						SsoParamUserPassword.Text = userPassword.value.GetText();
 					}
 				}
-				ChangeSettingMode(SSO_TYPE.FORM_SIMPLE);
+				ChangeSettingMode(SSO_TYPE.InputSimpleForm);
 			}
 			else
 			{
@@ -156,7 +157,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 				{
 					viewModel.AddCoreParam(param);
 				}
-                ChangeSettingMode(SSO_TYPE.FORM_ADVANCED);
+                ChangeSettingMode(SSO_TYPE.InputForm);
 			}
 		}
 
@@ -165,7 +166,10 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 		viewModel.option_flags.Value = item.ssoData.form_settings.option_flags;
 		ChangeAutoSubmitButton();
 
-		SsoName.SetFocus();
+		if(!notFocus)
+		{
+			SsoName.SetFocus();
+		}
 	}
 
 	/// <summary>
@@ -252,7 +256,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 				new_data.basic_settings = SsoSettings.CreateDefaultFormSettings();
 			}
             new_data.basic_settings.param.Clear();
-			new_data.basic_settings.type = SSO_TYPE.BASIC;
+			new_data.basic_settings.type = SSO_TYPE.BasicAuth;
 
 			CoreParam userName = CoreParam.CreateBasicParamUserName(SsoParamUserName.Text);
             CoreParam userPassword = CoreParam.CreateBasicParamUserPassword(SsoParamUserPassword.Text);
@@ -278,7 +282,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 				{
 					return;
 				}
-				new_data.form_settings.type = SSO_TYPE.FORM_SIMPLE;
+				new_data.form_settings.type = SSO_TYPE.InputSimpleForm;
 
 				CoreParam userName = CoreParam.CreateParamUserName(SsoParamUserName.Text);
 				CoreParam userPassword = CoreParam.CreateParamUserPassword(SsoParamUserPassword.Text);
@@ -297,19 +301,13 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
                 bool set_password_flag = SsoParamUserPassword.Visibility == Visibility.Visible;
 
 				// advanced mode
-				new_data.form_settings.type = SSO_TYPE.FORM_ADVANCED;
+				new_data.form_settings.type = SSO_TYPE.InputForm;
 				// Only the first user-name parameter and the first password parameter take the
 				// values from the visible text boxes. The flags drop after one match, so later
 				// duplicates keep their own values.
 				foreach(SsoWebViewModel.Param param in viewModel.parameters)
 				{
 					CoreParam core_param = param.ToCoreParam();
-					// Hidden parameters with no action are saved with a keydown button type
-					// whatever the view model held.
-					if(core_param.action_type == ACTION_TYPE.NONE_HIDDEN)
-					{
-						core_param.button_type = BUTTON_TYPE.KEYDOWN;
-					}
 
 					if(core_param.IsParamUserName() && set_username_flag)
 					{
@@ -393,7 +391,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 	/// <param name="e"></param>
 	private void OnClickSsoOptionAutoSubmit(object sender, RoutedEventArgs e)
     {
-		viewModel.SetOptionFlags(OPTION_FLAG.AUTO_SUBMIT, SsoOptionAutoSubmit.IsChecked.GetValueOrDefault());
+		viewModel.SetOptionFlags(OPTION_FLAG.AutoSubmit, SsoOptionAutoSubmit.IsChecked.GetValueOrDefault());
         ChangeAutoSubmitButton();
     }
 
@@ -415,7 +413,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
         SsoOptionAutoSubmitPanel.Visibility = Visibility.Visible;
 		SsoOptionAutoSubmit.IsEnabled = true;
         // When the panel is shown again, the checkbox is restored from the stored option flags.
-        SsoOptionAutoSubmit.IsChecked = viewModel.IsEnableOptionFlags(OPTION_FLAG.AUTO_SUBMIT);
+        SsoOptionAutoSubmit.IsChecked = viewModel.IsEnableOptionFlags(OPTION_FLAG.AutoSubmit);
 	}
 
 	private void ChangeSettingMode()
@@ -424,15 +422,15 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 		// parameters.
 		if(BasicSsoEnableSetting.IsChecked!.Value) //simple
 		{
-			ChangeSettingMode(SSO_TYPE.BASIC);
+			ChangeSettingMode(SSO_TYPE.BasicAuth);
         }
 		else if(viewModel.HasParams()) //advanced
 		{
-			ChangeSettingMode(SSO_TYPE.FORM_ADVANCED);
+			ChangeSettingMode(SSO_TYPE.InputForm);
 		}
 		else //simple
         {
-			ChangeSettingMode(SSO_TYPE.FORM_SIMPLE);
+			ChangeSettingMode(SSO_TYPE.InputSimpleForm);
 		}
 
 		ChangeAutoSubmitButton();
@@ -447,17 +445,17 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 			AdvancedSettingsArea.Visibility = Visibility.Visible;
 			BrowserSelectionButton.Visibility = Visibility.Visible;
 		
-			if(type == SSO_TYPE.BASIC)
+			if(type == SSO_TYPE.BasicAuth)
 			{
 				AdvancedParameterEditButton.Visibility = Visibility.Collapsed;
 				ShowDefaultUserNameAndPasswordField();
 			}
-			else if(type == SSO_TYPE.FORM_SIMPLE)
+			else if(type == SSO_TYPE.InputSimpleForm)
 			{
 				AdvancedParameterEditButton.Visibility = Visibility.Visible;
 				ShowDefaultUserNameAndPasswordField();
 			}
-			else if(type == SSO_TYPE.FORM_ADVANCED)
+			else if(type == SSO_TYPE.InputForm)
 			{
 				AdvancedParameterEditButton.Visibility = Visibility.Visible;
 				AdvancedStatusIcon.Visibility = Visibility.Visible;
@@ -568,12 +566,12 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 
 		if(viewModel.HasParams())
 		{
-			ChangeSettingMode(SSO_TYPE.FORM_ADVANCED);
+			ChangeSettingMode(SSO_TYPE.InputForm);
 			return;
 		}
 		else
 		{
-			ChangeSettingMode(SSO_TYPE.FORM_SIMPLE);
+			ChangeSettingMode(SSO_TYPE.InputSimpleForm);
 			return;
 		}
 	}
@@ -620,18 +618,18 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 			MainWindow.ActivateWindow();
 		}
 
-		// The display mode is refreshed only when ApplyFromJsonMessage returns false. It then
+		// The display mode is refreshed only when ApplyFromJsonMessage applied a message. It then
 		// follows HasParams: advanced when parameters exist, simple when they do not.
-		if(viewModel.ApplyFromJsonMessage(json_message) == false)
+		if(viewModel.ApplyFromJsonMessage(json_message) == true)
 		{
 			if(viewModel.HasParams())
 			{
-				ChangeSettingMode(SSO_TYPE.FORM_ADVANCED);
+				ChangeSettingMode(SSO_TYPE.InputForm);
 				return;
 			}
 			else
 			{
-				ChangeSettingMode(SSO_TYPE.FORM_SIMPLE);
+				ChangeSettingMode(SSO_TYPE.InputSimpleForm);
 				return;
 			}
 		}

@@ -85,11 +85,15 @@ namespace PwdMgrSettings.Pages.SsoWeb
             option_flags.Value |= 128;
         }
 
-        public void ApplyFromJsonMessage(string json)
+        /// <summary>
+        /// Returns true once the message's url, title and steps are in the model; false when the
+        /// message is empty or cannot be read.
+        /// </summary>
+        public bool ApplyFromJsonMessage(string json)
         {
             if (string.IsNullOrEmpty(json))
             {
-                return;
+                return false;
             }
 
             // Any failure, such as a missing message or a step with no selectors, is only traced;
@@ -150,10 +154,12 @@ namespace PwdMgrSettings.Pages.SsoWeb
                     elm.action_type.Value = SsoWebConstants.ACTION_TYPE.Username;
                     break;
                 }
+                return true;
             }
             catch (Exception e)
             {
                 System.Diagnostics.Trace.WriteLine(e.Message, "SsoWebViewModel.ApplyFromJsonMessage");
+                return false;
             }
         }
 
@@ -507,21 +513,21 @@ namespace PwdMgrSettings.Pages.SsoWeb
 
                 param.id = id.Value;
                 param.action_type = SsoWebConstants.ActionTypeList[action_type.Value].action_type;
-                param.button_type = (PwdMgrCsCore.Data.WebSsoData.BUTTON_TYPE.NONE);
-                // Button actions always export ENTER; every other action exports NONE.
-                if (param.action_type == PwdMgrCsCore.Data.WebSsoData.ACTION_TYPE.BUTTON)
+                param.button_type = (PwdMgrCsCore.Data.WebSsoData.BUTTON_TYPE.CSSSelector);
+                // Button actions always export Button; every other action exports CSSSelector.
+                if (param.action_type == PwdMgrCsCore.Data.WebSsoData.ACTION_TYPE.Button)
                 {
                     // ボタン: ログイン種別は常にenter
-                    param.button_type = PwdMgrCsCore.Data.WebSsoData.BUTTON_TYPE.ENTER;
+                    param.button_type = PwdMgrCsCore.Data.WebSsoData.BUTTON_TYPE.Button;
                 }
                 param.label = label.Value;
                 param.name = name.Value;
                 param.value = new PwdMgrCsCore.Data.SsoParamValue(value.Value, encrypted.Value);
                 param.value_type = value_type.Value;
                 param.encrypted = encrypted.Value;
-                // The exported permission is always READ, whatever the row's permission property
+                // The exported permission is always ReadWrite, whatever the row's permission property
                 // holds.
-                param.permission = PwdMgrCsCore.Data.WebSsoData.PARAM_PERMISSION.READ;
+                param.permission = PwdMgrCsCore.Data.WebSsoData.PARAM_PERMISSION.ReadWrite;
                 param.submit_selector = submit_selector.Value;
                 param.interval = interval.Value;
 
@@ -565,7 +571,7 @@ namespace PwdMgrSettings.Pages.SsoWeb
                         {
                             this.action_type.Value = SsoWebConstants.ACTION_TYPE.Button;
                             this.value.Value = string.Empty;
-                            this.permission = WebSsoData.PARAM_PERMISSION.READ_CLICK;
+                            this.permission = WebSsoData.PARAM_PERMISSION.ReadOnly;
                         }
                         break;
                     case "select":
