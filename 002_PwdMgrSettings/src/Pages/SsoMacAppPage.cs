@@ -98,7 +98,7 @@ namespace PwdMgrSettings.Pages {
 					SettingsCtrl.GetInstance().SetSsoMacAppPersonalData(itemSettingList);
 
 					// 保存できたので、再読み込みしておく。
-					UserSettingsCtrl.DATA_CATEGORY dataCategory = UserSettingsCtrl.DATA_CATEGORY.AppSsoMacApp;
+					UserSettingsCtrl.DATA_CATEGORY dataCategory = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
 					var setting = SettingsCtrl.GetInstance();
 					// Save then reload of the AppSsoMacApp category, so the stored copy matches
 					// what was just written.

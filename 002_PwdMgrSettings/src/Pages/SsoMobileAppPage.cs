@@ -11,8 +11,6 @@ using PwdMgrSettings.Controls;
 using PwdMgrSettings.Data;
 using PwdMgrSettings.Pages.SsoApp;
 using PwdMgrSettings.Properties;
-using MsgBox;
-using SnackbarForWpf;
 
 namespace PwdMgrSettings.Pages
 {
@@ -175,7 +173,7 @@ namespace PwdMgrSettings.Pages
                     }
 
                     SettingsCtrl.GetInstance().SetSsoMobileAppPersonalData(saveDataList);
-                    var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.ONEGATE_SSO_MOBILE_APP;
+                    var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
                     SettingsCtrl.Instance ctrl = SettingsCtrl.GetInstance();
                     ctrl.SaveOneGateUserData(saveDataCategory);
                     // Reloads the category right after saving, so the stored copy matches what was

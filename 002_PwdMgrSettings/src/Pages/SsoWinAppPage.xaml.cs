@@ -141,7 +141,7 @@ namespace PwdMgrSettings.Pages
                     Data.SettingsCtrl.GetInstance().SetSsoWinAppPersonalData(pVal);
 
                     // 現在のデータをOneGate設定に保存する
-                    var c = PwdMgrCsCore.Data.UserSettingsCtrl.DATA_CATEGORY.SsoWinApp;
+                    var c = PwdMgrCsCore.Data.UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
                     var ctrl = Data.SettingsCtrl.GetInstance();
                     // Saving and then reloading the same category means the in-memory settings
                     // match what was stored.
@@ -370,7 +370,7 @@ namespace PwdMgrSettings.Pages
                     if (Object.ReferenceEquals(newPage, SettingPanelFrame.Content) == false)
                     {
                         RefreshNewPage();
-                        newPage.InitPage(false, enteredSearchKeyword: true);
+                        newPage.InitPage(false, notFocus: true);
                         SettingPanelFrame.Navigate(newPage);
                     }
                     return;

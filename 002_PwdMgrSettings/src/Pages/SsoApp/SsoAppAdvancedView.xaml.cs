@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Text.Json;
@@ -51,6 +52,29 @@ namespace PwdMgrSettings.Pages.SsoApp
 
             // Escape triggers the cancel command, which closes the dialog with a false result.
             CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+        }
+
+        /// <summary>
+        /// Takes the caller's steps (written back on OK), the entry's type, its inspected targets
+        /// and the window they were read from. The targets are copied so that a cancel leaves the
+        /// caller's copy as it was; missing ones are filled with empty targets to stay parallel.
+        /// </summary>
+        public void Init(ObservableCollection<AppSsoData.Param> param, AppSsoData.SETTING_TYPE type, WindowSearch.AppSso? inspect, IntPtr hWnd)
+        {
+            ssoParam = param;
+            settingType = type;
+            currentHWnd = hWnd;
+            viewModel.SettingType = type;
+            inspectData = (inspect == null) ? new WindowSearch.AppSso() : JsonHelper.Deserialize<WindowSearch.AppSso>(JsonHelper.Serialize(inspect));
+            viewModel.ClearParams();
+            foreach (var p in param)
+            {
+                viewModel.AddParam(SsoAppAdvancedParamViewModel.FromCoreParam(p, type));
+            }
+            while (inspectData.Params.Count < viewModel.Params.Count)
+            {
+                inspectData.Params.Add(new WindowSearch.AppSso.Param());
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -75,6 +75,21 @@ namespace PwdMgrSettings.Pages.SsoApp
         //////////////////////////////////////////////////////////////
 
         /// <summary>
+        /// 編集するパラメータを設定する (OK で書き戻す)
+        /// </summary>
+        public void Init(ObservableCollection<AppSsoData.Param> param)
+        {
+            this.ssoParam = param;
+            this.viewModel.ClearParams();
+            foreach (var p in param)
+            {
+                this.viewModel.AddParam(SsoAppAdvancedParamViewModel.FromCoreParam(p, this.settingType));
+            }
+        }
+
+        //////////////////////////////////////////////////////////////
+
+        /// <summary>
         /// Window_Loaded
         /// </summary>
         /// <param name="sender"></param>

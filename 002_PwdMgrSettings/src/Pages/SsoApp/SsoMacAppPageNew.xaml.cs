@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 
 using PwdMgrCsCore.Data;
 using static PwdMgrCsCore.Data.AppSsoData;
-using RandPwdGenerator;
 
 namespace PwdMgrSettings.Pages.SsoApp;
 

@@ -3,7 +3,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Windows;
 using System.Windows.Controls;
-using PwdMgrSettings.Pages.Windows;
 
 namespace PwdMgrSettings.Pages.SsoApp
 {

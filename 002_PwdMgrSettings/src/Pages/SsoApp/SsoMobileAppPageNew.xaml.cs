@@ -1,6 +1,5 @@
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Data;
-using PwdMgrSettings.Pages.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Navigation;
