@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using WrapForCS;
 
 namespace PwdMgrSettings.Pages.SsoWeb
 {
