@@ -177,7 +177,7 @@ namespace PwdMgrSettings
 
             try
             {
-                SettingsCtrl.GetInstance().LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.USR_ALL);
+                SettingsCtrl.GetInstance().LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ALL);
             }
             catch (UserSettingsCtrl.SecureStorageException ex)
             {
@@ -352,10 +352,10 @@ namespace PwdMgrSettings
                     // Web and app data are always saved. Desktop data is saved only when desktop
                     // sign-on is enabled. The same category is reloaded straight after, so the
                     // in-memory data matches what was stored.
-                    UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.WEB_SSO | UserSettingsCtrl.DATA_CATEGORY.APP_SSO;
+                    UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO | UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO;
                     if (settings.EnableDesktopSso)
                     {
-                        category |= UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO;
+                        category |= UserSettingsCtrl.DATA_CATEGORY.ONEGATE_OS_SSO;
                     }
 
                     settings.SaveOneGateUserData(category);

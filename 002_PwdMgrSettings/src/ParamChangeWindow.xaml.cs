@@ -4,8 +4,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PwdMgrCsCore.Data.AppSsoData;
-using PwdMgrCsCore.Data.WebSsoData;
+using static PwdMgrCsCore.Data.WebSsoData;
 using PwdMgrSettings.Controls;
 using PwdMgrSettings.Data;
 using PwdMgrSettings.Themes;
@@ -43,7 +42,7 @@ namespace PwdMgrSettings
                 Value = p.value.GetText();
                 IsPassword = p.encrypted;
                 IsHidePasswordOnce = IsPassword;
-                IsReadOnly = p.permission != PwdMgrCsCore.Data.WebSsoData.PARAM_PERMISSION.CLIENT_READ;
+                IsReadOnly = p.permission != PwdMgrCsCore.Data.WebSsoData.PARAM_PERMISSION.ReadWrite;
                 SetPwdGeneratorIcon();
             }
 

@@ -1,3 +1,4 @@
+using System;
 using PwdMgrSettings.Pages.SsoApp;
 using System.Diagnostics;
 using System.IO;

@@ -1,3 +1,4 @@
+using System;
 using PwdMgrCsCore.Data;
 using System.Diagnostics;
 using System.Runtime.InteropServices;

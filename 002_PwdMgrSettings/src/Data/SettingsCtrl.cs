@@ -243,11 +243,11 @@ namespace PwdMgrSettings.Data
           keyObj.onegate_user = this.OneGateUserName;
 
           var reqObj = new UserSettingsCtrl.RequestObj();
-          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.WEB_SSO))
+          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO))
           {
             reqObj.category.Add("web_sso");
           }
-          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.APP_SSO))
+          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO))
           {
             reqObj.category.Add("app_sso");
           }
@@ -259,11 +259,11 @@ namespace PwdMgrSettings.Data
           {
             reqObj.category.Add("app_sso_personal");
           }
-          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO))
+          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_OS_SSO))
           {
             reqObj.category.Add("os_sso");
           }
-          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO))
+          if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO))
           {
             reqObj.category.Add("os_sso_personal");
           }
@@ -291,7 +291,7 @@ namespace PwdMgrSettings.Data
             {
               // A request for every category replaces the whole object. Any narrower request keeps
               // the current object and swaps only the lists that were asked for.
-              if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.DATA_ALL))
+              if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ALL))
               {
                 this.userDataObj.Clear();
 
@@ -309,17 +309,17 @@ namespace PwdMgrSettings.Data
                 this.OneGateUserName = _user_data.user_info.username;
                 this.UserInfoLastUpdated = _user_data.last_updated;
 
-                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.WEB_SSO))
+                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO))
                 {
                   this.userDataObj.web_sso_data = _user_data.web_sso_data;
                 }
 
-                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.APP_SSO))
+                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO))
                 {
                   this.userDataObj.app_sso_data = _user_data.app_sso_data;
                 }
 
-                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO))
+                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_OS_SSO))
                 {
                   this.userDataObj.os_sso_data = _user_data.os_sso_data;
                 }
@@ -338,7 +338,7 @@ namespace PwdMgrSettings.Data
                   this.userDataObj.app_sso_mac_personal_data = _user_data.app_sso_mac_personal_data;
                 }
 
-                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO))
+                if (category.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO))
                 {
                   this.userDataObj.os_sso_personal_data = _user_data.os_sso_personal_data;
                 }
@@ -411,7 +411,7 @@ namespace PwdMgrSettings.Data
           // categories. The server copy may be behind in every category.
           if (this.ErrorStatus.HasUploadError())
           {
-            category_bk = UserSettingsCtrl.DATA_CATEGORY.DATA_ALL;
+            category_bk = UserSettingsCtrl.DATA_CATEGORY.ALL;
           }
 
           // Categories whose feature is turned off are removed from the save, even after the
@@ -421,34 +421,34 @@ namespace PwdMgrSettings.Data
           {
             category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
             category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
-            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO;
+            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO;
           }
 
           if (!this.EnableDesktopSso)
           {
-            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO;
-            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO;
+            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.ONEGATE_OS_SSO;
+            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO;
           }
 
           if (!this.EnableAutofillSso)
           {
-            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.WEB_SSO;
-            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.APP_SSO;
+            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO;
+            category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO;
             category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
             category_bk &= ~UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
           }
 
           if (DebugCtrl.OutputDebugLog)
           {
-            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.WEB_SSO))
+            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO))
             {
               Trace.WriteLine(" web_sso");
             }
-            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.APP_SSO))
+            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO))
             {
               Trace.WriteLine(" app_sso");
             }
-            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.DESKTOP_SSO))
+            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_OS_SSO))
             {
               Trace.WriteLine(" desktop_sso");
             }
@@ -460,7 +460,7 @@ namespace PwdMgrSettings.Data
             {
               Trace.WriteLine(" personal_app_sso");
             }
-            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO))
+            if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO))
             {
               Trace.WriteLine(" personal_desktop_sso");
             }
@@ -500,7 +500,7 @@ namespace PwdMgrSettings.Data
           {
             if (category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO) ||
                 category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO) ||
-                category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO))
+                category_bk.HasFlag(UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO))
             {
               Trace.WriteLine(" The secret of secure storage is different.");
             }
@@ -863,12 +863,12 @@ namespace PwdMgrSettings.Data
       /// </summary>
       public string GetPersonalJsonData()
       {
-        UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.EMPTY;
+        UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.NONE;
         category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
         category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
         if (this.EnableDesktopSso)
         {
-          category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO;
+          category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO;
         }
 
         return this.userDataObj.ToJsonString(category, false);
@@ -883,7 +883,7 @@ namespace PwdMgrSettings.Data
       {
         JObject jobject = JObject.Parse(json);
 
-        UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.EMPTY;
+        UserSettingsCtrl.DATA_CATEGORY category = UserSettingsCtrl.DATA_CATEGORY.NONE;
 
         {
           this.userDataObj.web_sso_personal_data.Clear();
@@ -908,7 +908,7 @@ namespace PwdMgrSettings.Data
         {
           this.userDataObj.os_sso_personal_data.Clear();
           OsAccountData.SsoJsonObjToPersonalOsSsoData(jobject, this.userDataObj.os_sso_personal_data);
-          category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_DESKTOP_SSO;
+          category |= UserSettingsCtrl.DATA_CATEGORY.PERSONAL_OS_SSO;
         }
 
         // The save applies its own feature filters, so a category added here may still be skipped.
@@ -997,7 +997,7 @@ namespace PwdMgrSettings.Data
 
       private UserSettingsCtrl.UserDataObj userDataObj;
 
-      private static int MAX_STATUS_CHECK_RETRY_COUNT;
+      private static int MAX_STATUS_CHECK_RETRY_COUNT = 3;
       private int status_check_retry_count;
 
       public enum SESSION_STATUS
