@@ -1,3 +1,4 @@
+using System;
 using PwdMgrCsCore.Data;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;

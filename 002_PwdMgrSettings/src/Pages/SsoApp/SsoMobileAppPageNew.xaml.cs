@@ -1,3 +1,4 @@
+using System;
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Data;
 using System.Windows.Media.Imaging;

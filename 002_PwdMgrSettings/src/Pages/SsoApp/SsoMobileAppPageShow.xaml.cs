@@ -1,3 +1,4 @@
+using System;
 using PwdMgrSettings.Data;
 using System.Windows.Navigation;
 using System.Windows;
