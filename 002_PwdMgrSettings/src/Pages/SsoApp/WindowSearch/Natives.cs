@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Automation;
 using PwdMgrCsCore.Data;
 using PwdMgrSettings.Utilities;
@@ -432,8 +431,9 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
         }
 
         /// <summary>
-        /// The subtitle is the first text of the window that matches one of the setting's patterns
-        /// (regular expressions); the pattern's first group, when it has one, is the subtitle.
+        /// The subtitle is read from the window's texts: the first text holding one of the
+        /// setting's patterns (separators such as ": " or " - ") gives the part after it, e.g.
+        /// "Server: host01" gives "host01".
         /// </summary>
         private static string FindSubTitle(IntPtr hWnd, string settingJson)
         {
@@ -443,10 +443,11 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
             {
                 foreach (var pattern in patterns)
                 {
-                    var match = Regex.Match(text, pattern);
-                    if (match.Success)
+                    int index = text.IndexOf(pattern, StringComparison.Ordinal);
+                    string subtitle = index < 0 ? string.Empty : text.Substring(index + pattern.Length).Trim().TrimEnd('〕', '】');
+                    if (subtitle.Length > 0)
                     {
-                        return (match.Groups.Count > 1 ? match.Groups[1].Value : text).Trim();
+                        return subtitle;
                     }
                 }
             }
