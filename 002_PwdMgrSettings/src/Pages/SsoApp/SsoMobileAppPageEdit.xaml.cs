@@ -85,7 +85,7 @@ namespace PwdMgrSettings.Pages.SsoApp
             if (image == null)
             {
                 // Change the image to the default.
-                SsoIconImage.Source = SsoAppListItem.GetDefaultIconImage(false);
+                SsoIconImage.Source = SsoAppListItem.GetDefaultIconImage(true);
             }
             else
             {
