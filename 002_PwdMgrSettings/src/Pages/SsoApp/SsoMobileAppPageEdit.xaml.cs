@@ -1,9 +1,9 @@
+using System;
 using PwdMgrCsCore.Data;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Windows;
 using System.Windows.Controls;
-using PwdMgrSettings.Pages.Windows;
 
 namespace PwdMgrSettings.Pages.SsoApp
 {
@@ -85,7 +85,7 @@ namespace PwdMgrSettings.Pages.SsoApp
             if (image == null)
             {
                 // Change the image to the default.
-                SsoIconImage.Source = SsoAppListItem.GetDefaultIconImage(false);
+                SsoIconImage.Source = SsoAppListItem.GetDefaultIconImage(true);
             }
             else
             {
