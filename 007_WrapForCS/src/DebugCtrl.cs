@@ -40,27 +40,21 @@ namespace WrapForCS
         public static bool EnableUITest;
         public static bool DebugOfflineLogin;
         public static string TestUserName = string.Empty;
-        private static string DebugUserDataPath = string.Empty;
 
         /// <summary>
-        /// The user data that UI test mode uses in place of the signed-in user's, or empty.
+        /// The user data that UI test mode uses in place of the signed-in user's: the test user
+        /// alone, with no licence or permission of its own.
         /// </summary>
         public static string GetDebugUserData()
         {
-            try
-            {
-                return File.ReadAllText(DebugUserDataPath);
-            }
-            catch
-            {
-                return string.Empty;
-            }
+            return new System.Text.Json.Nodes.JsonObject { ["smarton_user_id"] = TestUserName }.ToJsonString();
         }
 
         private static bool GetSwitch(RegistryKey key, string name)
         {
             return key.GetValue(name) is int value && value > 0;
         }
+
         public static void InitDebugLogger()
         {
             try
@@ -100,7 +94,6 @@ namespace WrapForCS
                     EnableUITest = GetSwitch(debugKey, "EnableUITest");
                     DebugOfflineLogin = GetSwitch(debugKey, "DebugOfflineLogin");
                     TestUserName = debugKey.GetValue("TestUserName") as string ?? string.Empty;
-                    DebugUserDataPath = debugKey.GetValue("DebugUserDataPath") as string ?? string.Empty;
                     // A missing or non-DWORD OutputLog throws and leaves logging off.
                     int outputLog = (int)debugKey.GetValue("OutputLog");
                     if (outputLog < 1)
