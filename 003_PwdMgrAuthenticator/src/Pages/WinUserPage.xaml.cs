@@ -339,8 +339,7 @@ namespace PwdMgrAuthenticator.Pages
                             selectedUserInfo.accountInfo = item;
                             exactlyMatch = true;
                             // Records the position before the Add below, so it points at the item
-                            // about to be appended. The list is sorted afterwards, so this index
-                            // can refer to a different entry by the time it is used.
+                            // about to be appended; it is looked up again after the sort.
                             selectedIndex = WinUserNames.Count;
 
                             Trace.WriteLine(item.username, "   Exactly match");
@@ -409,6 +408,10 @@ namespace PwdMgrAuthenticator.Pages
                 {
                     return x.CompareTo(y);
                 });
+                if (!selectedUserInfo.IsEmpty())
+                {
+                    selectedIndex = WinUserNames.FindIndex(x => x.accountInfo == selectedUserInfo.accountInfo);
+                }
 
                 if (DebugCtrl.OutputDebugLog)
                 {
