@@ -33,6 +33,8 @@ namespace PwdMgrWebviewCore
             postBody.Write(Encoding.UTF8.GetBytes("&RelayState="));
             // The entity ID is sent as RelayState.
             postBody.Write(Encoding.UTF8.GetBytes(HttpUtility.UrlEncode(opt.SamlEntityId)));
+            // WebView2 reads the body from the stream's position, so rewind it after writing.
+            postBody.Seek(0, SeekOrigin.Begin);
             // POST要求作成
             CoreWebView2WebResourceRequest request = coreWebView2.Environment.CreateWebResourceRequest(
                                                         address,
