@@ -9,7 +9,10 @@ namespace OneGateCtrl
 {
     public static class OneGateCtrl
     {
-        private static readonly string[] BaseKeys = { "override" };
+        private static bool IsCategory(string name)
+        {
+            return name.EndsWith("_sso") || name.EndsWith("_sso_personal");
+        }
 
         public static bool Logout()
         {
@@ -58,7 +61,7 @@ namespace OneGateCtrl
                 var info = new JObject();
                 foreach (var prop in StubState.Public(user).Properties())
                 {
-                    if (prop.Value.Type != JTokenType.Array && !prop.Name.EndsWith("_sso") && !prop.Name.EndsWith("_sso_personal"))
+                    if (prop.Value.Type != JTokenType.Array && !IsCategory(prop.Name))
                     {
                         info[prop.Name] = prop.Value;
                     }
@@ -136,8 +139,7 @@ namespace OneGateCtrl
                 var data = StubState.Public(user);
                 foreach (var prop in data.Properties().ToList())
                 {
-                    bool isCategory = prop.Name.EndsWith("_sso") || prop.Name.EndsWith("_sso_personal");
-                    if (isCategory && !categories.Contains(prop.Name))
+                    if (IsCategory(prop.Name) && !categories.Contains(prop.Name))
                     {
                         prop.Remove();
                     }
@@ -172,9 +174,10 @@ namespace OneGateCtrl
                     rsp.Clear().Append(StubState.ToJson(new JObject { ["is_offline_login"] = true, ["message"] = "Data cannot be saved while signed in offline." }));
                     return false;
                 }
+                // Only the sign-on lists are the user's to change; licence, permission and secrets stay.
                 foreach (var prop in JObject.Parse(req).Properties())
                 {
-                    if (!BaseKeys.Contains(prop.Name) && prop.Name != "smarton_user_id" && prop.Name != "last_updated")
+                    if (IsCategory(prop.Name))
                     {
                         user[prop.Name] = prop.Value;
                     }
