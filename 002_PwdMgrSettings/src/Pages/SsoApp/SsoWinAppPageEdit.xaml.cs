@@ -66,6 +66,10 @@ namespace PwdMgrSettings.Pages.SsoApp
 			iconImage = clone.icon_image;
 
 			var settings = clone.settings;
+			// Set SelectWindow and InspectAppSso (before the type, whose change handler reads them)
+			_selectedWindow = System.IntPtr.Zero;
+			_previousType = -1;
+			inspectAppSso = null;
 			SsoParamType.SelectedValue = settings.type;
 			SsoParamTitle.Text = settings.title;
 			// The subtitle is kept only for types other than WINDOW; for WINDOW it is cleared.
@@ -116,9 +120,6 @@ namespace PwdMgrSettings.Pages.SsoApp
             SsoComment.IsErrorStyle = false;
             WarnValidationError.Visibility = Visibility.Collapsed;
 
-            // Set SelectWindow and InspectAppSso
-			_selectedWindow = System.IntPtr.Zero;
-			_previousType = -1;
 			inspectAppSso = CreateInspectData();
 
 			StartDrawTimer();
