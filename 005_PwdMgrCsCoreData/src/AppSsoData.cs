@@ -369,7 +369,16 @@ namespace PwdMgrCsCore.Data
 		public bool enabled { get; set; }
 		public string name { get; set; }
 		public string description { get; set; }
-		public BitmapImage icon_image { get; set; }
+		/// <summary>
+		/// Kept frozen: the save serializes it on a worker thread, which cannot read an image the UI
+		/// thread owns (a file picked in a page, or the unfrozen copy Clone makes).
+		/// </summary>
+		public BitmapImage icon_image
+		{
+			get { return this.iconImage; }
+			set { this.iconImage = ((value != null) && !value.IsFrozen && value.CanFreeze) ? (BitmapImage)value.GetAsFrozen() : value; }
+		}
+		private BitmapImage iconImage;
 
 		/// <summary>
 		/// 最終更新時刻(UTC, Unix秒)
