@@ -20,6 +20,12 @@ namespace PwdMgrSettings.Themes
             if (window.Content is FrameworkElement content)
             {
                 content.Margin = new Thickness(SHADOW_THICKNESS / 2);
+                // The window itself is now see-through: a root panel without a colour of its own
+                // takes the window colour, so the dialog keeps its backdrop and takes clicks.
+                if (content is System.Windows.Controls.Panel panel && !(panel.Background is SolidColorBrush { Color.A: > 0 }))
+                {
+                    panel.Background = SystemColors.WindowBrush;
+                }
                 content.Effect = new DropShadowEffect { BlurRadius = SHADOW_THICKNESS / 2, ShadowDepth = 0, Opacity = 0.4 };
             }
         }
