@@ -34,7 +34,8 @@ namespace BurnStandIn
                     case "/passive": display = Display.Passive; break;
                     case "/norestart": restart = Restart.Never; break;
                     case "/forcerestart": restart = Restart.Always; break;
-                    default: commandLine.Add(arg.Contains(' ') ? "\"" + arg + "\"" : arg); break;
+                    // Quoted as CommandLineToArgvW reads it: trailing backslashes doubled so the closing quote stays one.
+                    default: commandLine.Add(arg.Contains(' ') ? "\"" + arg + new string('\\', arg.Length - arg.TrimEnd('\\').Length) + "\"" : arg); break;
                 }
             }
 
