@@ -13,8 +13,9 @@ namespace PwdMgrWebview2
     public partial class App : Application
     {
         /// <summary>
-        /// Exit codes the caller sees: 0 success, -1 failure or error, -2 another copy running, -3
-        /// bad arguments, -4 canceled.
+        /// Exit codes the caller sees: 0 success, -1 failure or error, -2 another copy running, -4
+        /// canceled. -3 (bad arguments) is not reached: Parse accepts every argument, and the window
+        /// shows invalid ones as an error.
         /// </summary>
         int EXIT_SUCCEEDED = 0;
         int EXIT_FAILED = -1;
@@ -80,9 +81,10 @@ namespace PwdMgrWebview2
                 ActivatePrevProc.ActivatePreviousProcess("PwdMgrWebview2");
 
                 var window = new PwdMgrWebviewCore.WebViewWindow(options);
-                // ShowDialog blocks until the window closes. Null is treated as canceled, false as
-                // failed and true as succeeded.
-                var result = window.ShowDialog();
+                // ShowDialog blocks until the window closes. The window's own result tells the
+                // endings apart: null is treated as canceled, false as failed and true as succeeded.
+                window.ShowDialog();
+                var result = window.Result;
                 if (result == null)
                 {
                     Trace.WriteLine("Canceled.", "Exit the application.");

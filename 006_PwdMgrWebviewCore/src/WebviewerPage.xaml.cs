@@ -472,6 +472,7 @@ namespace PwdMgrWebviewCore
                 // certificate, the certificate selection dialog box may not be displayed.
                 e.SelectedCertificate = certList.LastOrDefault();
                 e.Handled = true;
+                return;
             }
 
             // Show the certificate selection dialog when there are multiple certificates and no target certificate is specified.

@@ -70,6 +70,13 @@ namespace PwdMgrWebviewCore
         private Options options;
         private StatusEvent statusEvt;
         private bool openDetailsPanel;
+        private bool resultSent;
+
+        /// <summary>
+        /// The result SendResult chose: true succeeded, false failed before the web API was
+        /// called, null closed after it. App exits with the code that matches it.
+        /// </summary>
+        public bool? Result { get; private set; }
 
         public WebViewWindow(Options options)
         {
@@ -87,6 +94,7 @@ namespace PwdMgrWebviewCore
             webViewerPage = new WebViewerPanel(options, statusEvt);
 
             this.Loaded += Window_OnLoaded;
+            this.Closing += Window_OnClosing;
         }
 
         private void Window_OnLoaded(object sender, EventArgs e)
@@ -101,6 +109,18 @@ namespace PwdMgrWebviewCore
         }
 
         /// <summary>
+        /// A window closed without a sign-in (after an error, or before it ended) still reports
+        /// its result, so the caller always receives one.
+        /// </summary>
+        private void Window_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (!resultSent)
+            {
+                SendResult();
+            }
+        }
+
+        /// <summary>
         /// Reports the page result to the caller using options.SessionId. Send errors are only
         /// logged, so closing still goes ahead.
         /// </summary>
@@ -109,6 +129,7 @@ namespace PwdMgrWebviewCore
             try
             {
                 Trace.WriteLine("SendResponse start");
+                resultSent = true;
 
                 // Get ONEGATE API result
                 AuthResponse response = webViewerPage.GetResult();
@@ -120,12 +141,12 @@ namespace PwdMgrWebviewCore
                 if (response.result)
                 {
                     // true: I call ONEGATE API directly
-                    this.DialogResult = true;
+                    this.DialogResult = Result = true;
                 }
                 else if (response.result == false && response.call_web_api == false)
                 {
                     // false: Only show MessageBox
-                    this.DialogResult = false;
+                    this.DialogResult = Result = false;
                 }
 
                 Trace.WriteLine(response.result, "SendResponse end");

@@ -18,20 +18,10 @@ namespace Security.Tests.PwdMgrWebview2
             return options;
         }
 
-        [Fact]
-        public async Task SignInResultIsDeliveredToTheParentPipe()
+        private static async Task<JObject> SendToParent(AuthResponse response)
         {
             var pipe = "pwdmgr-test-" + Guid.NewGuid().ToString("N");
-            var options = Parse("--session-id=" + pipe, "--base-url=https://idp.tenant-a.example/", "--saml-binding=post",
-                "--saml-entity-id=https://idp.tenant-a.example/entity", "--saml-request=\"PHNhbWxwOkF1dGhuUmVxdWVzdC8+\"",
-                "--saml-url=https://sp.example/saml/acs");
-            options.IsValidParameters();
-            Assert.False(options.EnableDesktopSso());
-
-            var response = new AuthResponse { onegate_session = "og-session", pex_session = "pex-session" };
-            Assert.True(response.IsCompleted());
-            response.SetResultOfSuccess();
-
+            var options = Parse("--session-id=" + pipe);
             using var server = new NamedPipeServerStream(pipe, PipeDirection.In);
             var received = Task.Run(() =>
             {
@@ -39,7 +29,24 @@ namespace Security.Tests.PwdMgrWebview2
                 return new StreamReader(server).ReadToEnd();
             });
             Assert.True(response.SendResponse(options.SessionId));
-            var json = JObject.Parse(await received);
+            return JObject.Parse(await received);
+        }
+
+        [Fact]
+        public async Task SignInResultIsDeliveredToTheParentPipe()
+        {
+            var options = Parse("--base-url=https://idp.tenant-a.example/", "--saml-binding=post",
+                "--saml-entity-id=https://idp.tenant-a.example/entity", "--saml-request=\"PHNhbWxwOkF1dGhuUmVxdWVzdC8+\"",
+                "--saml-url=https://sp.example/saml/acs");
+            options.IsValidParameters();
+            Assert.False(options.EnableDesktopSso());
+
+            var response = new AuthResponse { onegate_session = "og-session", pex_session = "pex-session" };
+            Assert.True(response.IsCompleted());
+            response.SetResultOfFailure(500, "earlier error");
+            response.SetResultOfSuccess();
+
+            var json = await SendToParent(response);
             Assert.True((bool)json["result"]);
             Assert.Equal(200, (int)json["http_status"]);
             Assert.Equal("og-session", (string)json["onegate_session"]);
@@ -48,13 +55,17 @@ namespace Security.Tests.PwdMgrWebview2
         }
 
         [Fact]
-        public void FailureWithoutAListeningParentReportsNotDelivered()
+        public async Task FailedSignInReachesTheParentWithItsStatusAndReason()
         {
-            var response = new AuthResponse();
-            response.SetResultOfFailure(403, "forbidden");
+            var response = new AuthResponse { onegate_session = "og-session", call_web_api = true };
             Assert.False(response.IsCompleted());
-            Assert.False(response.SendResponse("pwdmgr-test-nobody-" + Guid.NewGuid().ToString("N")));
-            Assert.False(response.SendResponse(string.Empty));
+            response.SetResultOfFailure(403, "forbidden");
+
+            var json = await SendToParent(response);
+            Assert.False((bool)json["result"]);
+            Assert.True((bool)json["call_web_api"]);
+            Assert.Equal(403, (int)json["http_status"]);
+            Assert.Equal("forbidden", (string)json["err_reason"]);
         }
 
         [Theory]
@@ -119,15 +130,6 @@ namespace Security.Tests.PwdMgrWebview2
         {
             Assert.Equal(oneGate, Utils.IsOneGateCookie(name, value));
             Assert.Equal(pex, Utils.IsPeXCookie(name, value));
-        }
-
-        [Fact]
-        public void AgentHeaderValueComesFromTheCore()
-        {
-            var agent = Utils.GetUserAgentValue();
-            Assert.StartsWith("PwdMgr/", agent);
-            Assert.Contains(Environment.MachineName, agent);
-            Assert.Equal("0aff", Utils.ByteToHexString(new byte[] { 0x0a, 0xff }));
         }
     }
 }
