@@ -147,36 +147,7 @@ namespace PwdMgrAuthenticator
             try
             {
                 var userinfo = qrAuthPage!.GetAuthenticatedUserInfo();
-                var res_cache_buffer = new StringBuilder();
-                if (!DesktopSsoCtrlWrap.GetDesktopSsoOfflineCache(userinfo, res_cache_buffer))
-                {
-                    throw new Exception("Failed to call the function.");
-                }
-                if (!lastAuthResponse.ParseResponse(res_cache_buffer.ToString()))
-                {
-                    throw new Exception("Failed to parse the cache.");
-                }
-                if (!lastAuthResponse.result.succeeded)
-                {
-                    throw new Exception(lastAuthResponse.result.message);
-                }
-                Trace.WriteLine(lastAuthResponse.userDataObj.user_info.offline_login_expiration, " offline_login_expiration");
-                if (lastAuthResponse.userDataObj.user_info.offline_login_expiration > 0)
-                {
-                    Trace.WriteLine(lastAuthResponse.userDataObj.last_updated.ToString(), " last_updated");
-                    var expiration = lastAuthResponse.userDataObj.last_updated.AddDays(lastAuthResponse.userDataObj.user_info.offline_login_expiration);
-                    Trace.WriteLine(expiration.ToString(), " expiration");
-                    if (expiration < DateTime.Now)
-                    {
-                        DesktopSsoCtrlWrap.ClearOfflineCache(userinfo);
-                        throw new Exception("Cache expired.");
-                    }
-                }
-                else
-                {
-                    DesktopSsoCtrlWrap.ClearOfflineCache(userinfo);
-                    throw new Exception("Offline login is disabled.");
-                }
+                QRAuthCtrl.LoadOfflineCache(userinfo, lastAuthResponse);
                 Trace.WriteLine(oneGateAuthPage!.GetOneGateUserName(), " [Cache] Loaded the Desktop SSO cache.");
             }
             catch (Exception ex)

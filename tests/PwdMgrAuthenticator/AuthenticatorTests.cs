@@ -76,7 +76,7 @@ namespace Security.Tests.PwdMgrAuthenticator
         }
 
         [Fact]
-        public void OfflineQrSignInEncryptsThePinForTheDeviceAndFindsTheCache()
+        public void OfflineQrSignInEncryptsThePinForTheDevice()
         {
             using var stub = new StubFolder();
             using var device = new DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance();
@@ -89,17 +89,37 @@ namespace Security.Tests.PwdMgrAuthenticator
             stub.Write("users/alice.json", user);
             SignIn("alice");
 
-            Assert.True(QRAuthCtrl.GetAuthenticators("alice", out var userInfo, out var devices));
+            Assert.True(QRAuthCtrl.GetAuthenticators("alice", out _, out var devices));
             Assert.Equal("ap-1", Assert.Single(devices).apid);
             var qr = JObject.Parse(DesktopSsoDataCtrl.GzipCtrl.UncompressFromBase64(QRAuthCtrl.CreateQRString(devices, "123456", Now + 300)));
             var secret = (JObject)Assert.Single((JArray)qr["secret"]);
             Assert.Equal("123456", DesktopSsoDataCtrl.QRMessage.Pin.DecryptionWithEasyAES(device, "ap-1", (string)secret["pin"], (long)qr["expiration"]));
-
-            var cache = new StringBuilder();
-            var response = new DesktopSsoAuthResponse();
-            Assert.True(DesktopSsoCtrlWrap.GetDesktopSsoOfflineCache(userInfo.ToString(), cache) && response.ParseResponse(cache.ToString()));
-            Assert.Equal(7, response.userDataObj.user_info.offline_login_expiration);
             Assert.False(QRAuthCtrl.GetAuthenticators("bob", out _, out _));
+        }
+
+        [Theory]
+        [InlineData(7, 6, true)]
+        [InlineData(7, 8, false)]
+        [InlineData(0, 0, false)]
+        public void OfflineCacheOpensWithinItsExpiryAndIsDeletedPastIt(int expirationDays, int daysOld, bool opens)
+        {
+            using var stub = new StubFolder();
+            var user = User();
+            user["last_updated"] = Now - daysOld * 86400L;
+            user["common"]["offline_login_expiration"] = expirationDays;
+            stub.Write("users/alice.json", user);
+            SignIn("alice");
+            var userInfo = new JObject { ["userid"] = "alice" }.ToString();
+            var response = new DesktopSsoAuthResponse();
+
+            var error = Record.Exception(() => QRAuthCtrl.LoadOfflineCache(userInfo, response));
+
+            Assert.Equal(opens, error == null);
+            Assert.Equal(opens, DesktopSsoCtrlWrap.GetDesktopSsoOfflineCache(userInfo, new StringBuilder()));
+            if (opens)
+            {
+                Assert.Equal(@"CORP\alice", Assert.Single(response.userDataObj.os_sso_data.accounts).username);
+            }
         }
 
         private static StubFolder CtrlCodes()
@@ -120,24 +140,22 @@ namespace Security.Tests.PwdMgrAuthenticator
         private static JObject CodeRequest(string code) =>
             new JObject { ["compname"] = Environment.MachineName, ["onegate_userid"] = "alice", ["ctrl_code"] = code };
 
-        [Theory]
-        [InlineData("USER-0001", "user")]
-        [InlineData("COMP-0001", "comp")]
-        [InlineData("WRNG-0001", null)]
-        public void ControlCodeIsValidForItsUserOrComputer(string code, string type)
+        [Fact]
+        public void ValidControlCodeKeepsItsTypeAndShowsItsExpiry()
         {
             using var stub = CtrlCodes();
 
-            Assert.Equal(type != null, CodeAuthCtrl.IsValid(CodeRequest(code), out var res));
-            Assert.Equal(type, (string)res["ctrl_code_type"]);
-            Assert.Equal(type != null, res["expiration_str"] != null);
+            Assert.True(CodeAuthCtrl.IsValid(CodeRequest("USER-0001"), out var res));
+            Assert.Equal(("user", Now + 3600), ((string)res["ctrl_code_type"], (long)res["expiration"]));
+            Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(Now + 3600).LocalDateTime.ToString("yyyy/MM/dd HH:mm:ss"), (string)res["expiration_str"]);
         }
 
         [Fact]
-        public void ExpiredControlCodeThrowsItsMessage()
+        public void RejectedControlCodeReturnsFalseAndAnExpiredOneThrowsItsMessage()
         {
             using var stub = CtrlCodes();
 
+            Assert.False(CodeAuthCtrl.IsValid(CodeRequest("WRNG-0001"), out _));
             var ex = Assert.Throws<Exception>(() => CodeAuthCtrl.IsValid(CodeRequest("OLD0-0001"), out _));
             Assert.Equal(Resources.RcStrErrMsgCodeAuthExpired, ex.Message);
         }

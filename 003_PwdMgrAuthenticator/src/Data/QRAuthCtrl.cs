@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text;
 
 using Newtonsoft.Json;
@@ -169,6 +170,45 @@ namespace PwdMgrAuthenticator.Data
             };
 
             return DesktopSsoDataCtrl.GzipCtrl.CompressToBase64( JsonConvert.SerializeObject(message, Formatting.None));
+        }
+
+        /// <summary>
+        /// Reads the offline cache of the user whose QR sign-in succeeded into lastAuthResponse.
+        /// Offline sign-in lasts offline_login_expiration days from the user data's last_updated;
+        /// a cache past that, or of a user without offline sign-in, is deleted and the call throws.
+        /// </summary>
+        static public void LoadOfflineCache(string userinfo, DesktopSsoAuthResponse lastAuthResponse)
+        {
+            var res_cache_buffer = new StringBuilder();
+            if (!DesktopSsoCtrlWrap.GetDesktopSsoOfflineCache(userinfo, res_cache_buffer))
+            {
+                throw new Exception("Failed to call the function.");
+            }
+            if (!lastAuthResponse.ParseResponse(res_cache_buffer.ToString()))
+            {
+                throw new Exception("Failed to parse the cache.");
+            }
+            if (!lastAuthResponse.result.succeeded)
+            {
+                throw new Exception(lastAuthResponse.result.message);
+            }
+            Trace.WriteLine(lastAuthResponse.userDataObj.user_info.offline_login_expiration, " offline_login_expiration");
+            if (lastAuthResponse.userDataObj.user_info.offline_login_expiration > 0)
+            {
+                Trace.WriteLine(lastAuthResponse.userDataObj.last_updated.ToString(), " last_updated");
+                var expiration = lastAuthResponse.userDataObj.last_updated.AddDays(lastAuthResponse.userDataObj.user_info.offline_login_expiration);
+                Trace.WriteLine(expiration.ToString(), " expiration");
+                if (expiration < DateTime.Now)
+                {
+                    DesktopSsoCtrlWrap.ClearOfflineCache(userinfo);
+                    throw new Exception("Cache expired.");
+                }
+            }
+            else
+            {
+                DesktopSsoCtrlWrap.ClearOfflineCache(userinfo);
+                throw new Exception("Offline login is disabled.");
+            }
         }
     }
 }

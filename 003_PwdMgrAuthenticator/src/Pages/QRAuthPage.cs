@@ -56,7 +56,8 @@ namespace PwdMgrAuthenticator.Pages
             // デバイスのリストを初期化
             DeviceList = new List<DesktopSsoDataCtrl.QRMessage.AuthenticatorInstance>();
             // The combo box keeps this list instance, so it is cleared and refilled rather than
-            // replaced.
+            // replaced; Page_Loaded refreshes its items after clearing, so it drops the previous
+            // user's devices and selects from the refilled list.
             DeviceComboBox.ItemsSource = DeviceList;
 
             selectedUsername = string.Empty;
@@ -72,6 +73,7 @@ namespace PwdMgrAuthenticator.Pages
             System.Diagnostics.Trace.WriteLine("Page_Loaded", "QRAuthPage");
 
             DeviceList.Clear();
+            DeviceComboBox.Items.Refresh();
             nowPin = string.Empty;
             nowExpiration = 0;
             errorCount = 0;
