@@ -194,7 +194,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 		// An image that cannot be loaded is ignored, and the previous icon stays.
 		try
 		{
-			iconImage = new BitmapImage(new Uri(openFileDialog.FileName));
+			iconImage = (BitmapImage)new BitmapImage(new Uri(openFileDialog.FileName)).GetAsFrozen();
 			ChangeIconImage(iconImage);
 		}
 		catch {}
