@@ -106,9 +106,9 @@ namespace PwdMgrSettings.Pages.SsoWeb
 		private BitmapImage? GetStatusIcon()
 		{
 			var status = ssoData.GetParamStatus(true);
-			// A missing password or other missing input shows a warning; Default shows no icon;
-			// any other status shows the error icon.
-			if (status == WebSsoData.EDIT_PARAM_STATUS.NeedToChangePwd || status == WebSsoData.EDIT_PARAM_STATUS.NeedToUpdate)
+			// A missing password, other missing input, or some settings working while others need
+			// input shows a warning; Default shows no icon; any other status shows the error icon.
+			if (status == WebSsoData.EDIT_PARAM_STATUS.NeedToChangePwd || status == WebSsoData.EDIT_PARAM_STATUS.NeedToUpdate || status == WebSsoData.EDIT_PARAM_STATUS.DefaultAtLeastOneWorks)
 			{ // ステータス警告
 				return StaticImages.GetWarningIcon();
 			}
