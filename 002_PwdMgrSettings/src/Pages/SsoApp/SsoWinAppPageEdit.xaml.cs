@@ -666,6 +666,8 @@ namespace PwdMgrSettings.Pages.SsoApp
 			{
 				return;
 			}
+			usernameParam = null;
+			passwordParam = null;
 			// _previousType is set before SelectedValue changes, so the SelectionChanged handler
 			// this assignment fires sees the same type and returns without inspecting the window
 			// again.

@@ -737,6 +737,8 @@ namespace PwdMgrSettings.Pages.SsoApp
          {
             return;
          }
+         this.usernameParam = null;
+         this.passwordParam = null;
          // This is set before SelectedValue so that the SelectionChanged raised next sees an
          // unchanged type and does not inspect again.
          this._previousType = inspectData.Settings.Type;
@@ -771,8 +773,6 @@ namespace PwdMgrSettings.Pages.SsoApp
                param.value = param.value.Clone();
             }
             this.ssoParams.Add(param);
-            // usernameParam and passwordParam are not cleared here, so after a second inspection
-            // they still refer to params from the earlier one.
             if (this.usernameParam == null
                 && param.IsParamUserName())
             {
