@@ -73,7 +73,7 @@ namespace PwdMgrCsCore.Data
 				if((elm == null) || (elm.Type != JTokenType.Object)) {
 					return false;
 				}
-				// Integers are cast straight to the enums, as in WebSsoData.
+				// Integers are cast straight to the enums.
 				this.type	= (SETTING_TYPE)JsonDataCtrl.GetInt32(elm, "type", (int)SETTING_TYPE.WINDOW);
 				this.condition	= (SETTIONG_CONDITION)JsonDataCtrl.GetInt32(elm, "condition", (int)SETTIONG_CONDITION.SAME);
 				this.title	= JsonDataCtrl.GetString(elm, "title", string.Empty);
@@ -321,7 +321,7 @@ namespace PwdMgrCsCore.Data
 		}
 
 		/// <summary>
-		/// 対象の種別 (EXTERNAL_APP, SSO_APP and SSO_MAC_APP are the names some pages use)
+		/// 対象の種別
 		/// </summary>
 		public enum SETTING_TYPE
 		{
@@ -348,7 +348,7 @@ namespace PwdMgrCsCore.Data
 		}
 
 		/// <summary>
-		/// Paramの許可状態 (numbers as in WebSsoData.PARAM_PERMISSION)
+		/// Paramの許可状態
 		/// </summary>
 		public enum PARAM_PERMISSION
 		{
@@ -501,7 +501,7 @@ namespace PwdMgrCsCore.Data
 		/// </summary>
 		private static void JsonArrayToAppSsoData(JToken arr, Func<AppSsoData, List<AppSsoData>> listOf)
 		{
-			// Errors are swallowed as in WebSsoData, so the lists may be partly filled.
+			// Errors are swallowed, so the lists may be partly filled.
 			try {
 				if((arr != null) && (arr.Type == JTokenType.Array)) {
 					foreach(JToken obj in arr) {

@@ -7,7 +7,7 @@ using System.Reactive.Linq;
 namespace PwdMgrSettings.Pages.SsoApp
 {
     /// <summary>
-    /// One step of an app entry in the advanced views (pattern: SsoWebViewModel.Param).
+    /// One step of an app entry in the advanced views.
     /// </summary>
     public class SsoAppAdvancedParamViewModel : ViewModelBase
     {
@@ -37,11 +37,6 @@ namespace PwdMgrSettings.Pages.SsoApp
 
         public ReactiveProperty<bool> IsValueButtonVisible { get; set; } = new(false);
         public ReactiveProperty<string> ValueButtonSource1 { get; set; } = new(string.Empty);
-
-        // エラー表示
-        public ReactiveProperty<bool> IsActionTypeError { get; set; } = new(false);
-        public ReactiveProperty<bool> IsTargetError { get; set; } = new(false);
-        public ReactiveProperty<bool> IsIntervalError { get; set; } = new(false);
 
         /// <summary>
         /// Set by IsValid: true when the step's only error is its target.
@@ -113,16 +108,15 @@ namespace PwdMgrSettings.Pages.SsoApp
         }
 
         /// <summary>
-        /// Runs every check without stopping early so each error flag is refreshed.
         /// The step type must be one the view offers (Mac steps have no plain input), a wait needs
         /// a positive interval, and every other step on Windows needs a target (a number for
         /// built-in rules and controls).
         /// </summary>
         public bool IsValid(AppSsoData.SETTING_TYPE type)
         {
-            IsActionTypeError.Value = !Enum.IsDefined(ActionType.Value)
+            bool actionTypeError = !Enum.IsDefined(ActionType.Value)
                 || (type == AppSsoData.SETTING_TYPE.MAC_APP && ActionType.Value == ACTION_TYPE.TYPE_INPUT);
-            IsIntervalError.Value = ActionType.Value == ACTION_TYPE.TYPE_WAIT && Interval.Value <= 0;
+            bool intervalError = ActionType.Value == ACTION_TYPE.TYPE_WAIT && Interval.Value <= 0;
 
             bool targetValid = true;
             if (ActionType.Value != ACTION_TYPE.TYPE_WAIT && NeedsTarget(type))
@@ -130,10 +124,9 @@ namespace PwdMgrSettings.Pages.SsoApp
                 string target = (Target.Value ?? string.Empty).Trim();
                 targetValid = target.Length > 0 && (!NeedsNumberTarget(type) || int.TryParse(target, out _));
             }
-            IsTargetError.Value = !targetValid;
 
-            IsErrorOnlyTarget = !targetValid && !IsActionTypeError.Value && !IsIntervalError.Value;
-            return !IsActionTypeError.Value && !IsIntervalError.Value && targetValid;
+            IsErrorOnlyTarget = !targetValid && !actionTypeError && !intervalError;
+            return !actionTypeError && !intervalError && targetValid;
         }
 
         /// <summary>
