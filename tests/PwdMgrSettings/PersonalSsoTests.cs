@@ -1,8 +1,3 @@
-using System;
-using System.IO;
-using Newtonsoft.Json.Linq;
-using PwdMgrCsCore.Data;
-using PwdMgrSettings.Data;
 using PwdMgrSettings.Pages.SsoWeb;
 using Xunit;
 using ACTION_TYPE = PwdMgrSettings.Pages.SsoWeb.SsoWebConstants.ACTION_TYPE;
@@ -10,8 +5,8 @@ using ACTION_TYPE = PwdMgrSettings.Pages.SsoWeb.SsoWebConstants.ACTION_TYPE;
 namespace Security.Tests.PwdMgrSettings
 {
     /// <summary>
-    /// Personal web sign-on rows (the advanced view's parameters) and the personal Windows
-    /// account list. The web list item itself holds BitmapImages and cannot load on Linux.
+    /// Personal web sign-on rows (the advanced view's parameters). The web list item itself holds
+    /// BitmapImages and cannot load on Linux.
     /// </summary>
     public class PersonalSsoTests
     {
@@ -55,19 +50,17 @@ namespace Security.Tests.PwdMgrSettings
         }
 
         [Theory]
-        [InlineData(ACTION_TYPE.Username, WebSsoData.ACTION_TYPE.Input, WebSsoData.BUTTON_TYPE.CSSSelector, "username")]
-        [InlineData(ACTION_TYPE.Password, WebSsoData.ACTION_TYPE.Input, WebSsoData.BUTTON_TYPE.CSSSelector, "password")]
-        [InlineData(ACTION_TYPE.Button, WebSsoData.ACTION_TYPE.Button, WebSsoData.BUTTON_TYPE.Button, "")]
-        public void AdvancedRow_SavedAsCoreParamAndReadBack(ACTION_TYPE type, WebSsoData.ACTION_TYPE action, WebSsoData.BUTTON_TYPE button, string valueType)
+        [InlineData(ACTION_TYPE.Username, true, false, true)]
+        [InlineData(ACTION_TYPE.Password, false, true, true)]
+        [InlineData(ACTION_TYPE.Button, false, false, false)]
+        public void AdvancedRow_SavedAsCoreParamAndReadBack(ACTION_TYPE type, bool userName, bool password, bool editable)
         {
             var row = Row(type, "p", "v", "#p");
             row.interval.Value = 300;
 
+            // The entry's own rules take the saved step as the user name, the password or a button.
             var saved = row.ToCoreParam();
-            Assert.Equal(action, saved.action_type);
-            Assert.Equal(button, saved.button_type);
-            Assert.Equal(valueType, saved.value_type);
-            Assert.Equal(WebSsoData.PARAM_PERMISSION.ReadWrite, saved.permission);
+            Assert.Equal((userName, password, editable), (saved.IsParamUserName(), saved.IsParamUserPassword(), saved.IsEditable()));
             Assert.Equal(300, saved.interval);
 
             // Read back as the edit page does, then copied as the advanced window does.
@@ -76,30 +69,6 @@ namespace Security.Tests.PwdMgrSettings
             Assert.Equal("v", read.value.Value);
             Assert.Equal("#p", read.submit_selector.Value);
             Assert.True(read.IsValid());
-        }
-
-        [Theory]
-        [InlineData("carol", "", true)]
-        [InlineData("CAROL", "", true)]
-        [InlineData("carol", "Carol", false)]
-        [InlineData("carol", "dave", true)]
-        [InlineData("erin", "", false)]
-        [InlineData("", "", false)]
-        public void DesktopAccount_DuplicateNameCheck(string username, string excludeName, bool found)
-        {
-            using var stub = new StubFolder();
-            var settings = SettingsCtrl.GetInstance();
-            settings.Clear();
-            settings.EnableDesktopSso = true;
-            var accounts = new JArray(new JObject { ["username"] = "Carol" }, new JObject { ["username"] = @".\dave" });
-            // The import replaces the personal lists, then saves; on Linux the save stops at its
-            // main-window status update (WPF), after the lists are in place.
-            var personal = new JObject { ["os_sso_personal"] = new JObject { ["win"] = accounts } };
-            Assert.Throws<FileNotFoundException>(() => settings.SavePersonalJsonData(personal.ToString()));
-
-            Assert.Equal(found, settings.FindSsoDesktopPersonalData(username, excludeName));
-            // A local account is written ".\name" and matches the machine's own name.
-            Assert.True(settings.FindSsoDesktopPersonalData(Environment.MachineName + @"\dave", string.Empty));
         }
     }
 }

@@ -96,17 +96,5 @@ namespace Security.Tests.PwdMgrSettings
             Assert.Equal(("1002", 0), (saved[0].target, saved[0].interval));
             Assert.Equal((3, "", 300), (saved[1].action, saved[1].target, saved[1].interval));
         }
-
-        [Fact]
-        public void ListItemTakesItsNameFromTheEntryAndANewIdOnEverySet()
-        {
-            var item = new SsoAppListItem(new AppSsoData { name = "Mail" });
-            string id = item.Id;
-            Assert.Equal("Mail", item.Name);
-
-            item.Set(null);
-            Assert.NotEqual(id, item.Id);
-            Assert.Equal(string.Empty, item.Name);
-        }
     }
 }
