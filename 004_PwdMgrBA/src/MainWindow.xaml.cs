@@ -18,6 +18,7 @@ namespace PwdMgrBA
         private int page;
         private bool detected;
         private bool applying;
+        private bool applied;
         private IntPtr hwnd;
 
         /// <summary>Set once CompleteDlg is shown: the window may then close.</summary>
@@ -124,6 +125,7 @@ namespace PwdMgrBA
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 applying = false;
+                applied = true;
                 bool succeeded = PwdMgrBA.Model.Result == 0 || PwdMgrBA.Model.RestartRequest;
                 if (succeeded && PwdMgrBA.Model.Action == LaunchAction.Install)
                 {
@@ -183,13 +185,18 @@ namespace PwdMgrBA
             ShowComplete();
         }
 
-        // Before CompleteDlg, closing means cancel; while applying it is refused.
+        // Before CompleteDlg, closing means cancel; while applying it is refused; after the apply it
+        // goes on to CompleteDlg with the apply's result.
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (!Tarminate)
             {
                 e.Cancel = true;
-                if (!applying)
+                if (applied)
+                {
+                    ShowComplete();
+                }
+                else if (!applying)
                 {
                     OnCancel(sender, null);
                 }
