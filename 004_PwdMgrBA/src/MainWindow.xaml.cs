@@ -62,16 +62,15 @@ namespace PwdMgrBA
             ba.DetectComplete += (s, e) => Dispatcher.BeginInvoke(new Action(OnDetected));
             ba.PlanComplete += OnPlanComplete;
             ba.ApplyComplete += OnApplyComplete;
-            // Detection may have finished before this window subscribed (the engine runs it on its own thread).
-            if (PwdMgrBA.Model.Action != LaunchAction.Unknown || PwdMgrBA.Model.Result != 0)
-            {
-                Dispatcher.BeginInvoke(new Action(OnDetected));
-            }
+            // Detection may have finished before this window subscribed (the engine runs it on its own thread):
+            // checked once the dispatcher runs, when the ViewModel's handler has set the action.
+            Dispatcher.BeginInvoke(new Action(OnDetected));
         }
 
+        // A detection that has not ended yet (no action, no error result) calls again when it ends.
         private void OnDetected()
         {
-            if (detected)
+            if (detected || (PwdMgrBA.Model.Action == LaunchAction.Unknown && PwdMgrBA.Model.Result == 0))
             {
                 return;
             }
