@@ -2,7 +2,8 @@
 // implements BootstrapperCore's IBootstrapperEngine as Burn does for a managed BA: variables, the log,
 // and Detect/Plan/Apply, which post a request that the engine's thread answers with the BA's On*
 // callbacks for the packages of a BootstrapperApplicationData.xml; Quit ends the engine's loop with an
-// exit code. Packages are not really installed: Apply records their new states in a MachineState.
+// exit code. Packages are not really installed: Apply records their new states in a MachineState, and
+// removes from it the related products that the apply replaced.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -195,6 +196,8 @@ namespace BurnStandIn
                     if (!remove)
                     {
                         Machine.PresentPackages.Add(package.Id);
+                        // The package's MSI removes the products it upgrades and updates in place the one it updates.
+                        Machine.Related.RemoveAll(r => r.Package == package.Id && (r.Operation == RelatedOperation.MajorUpgrade || r.Operation == RelatedOperation.MinorUpdate));
                     }
                     package.State = remove ? PackageState.Absent : PackageState.Present;
                     Log(LogLevel.Standard, "Applied " + package.Id + ": " + package.Execute);
@@ -209,6 +212,8 @@ namespace BurnStandIn
                 if (status == 0)
                 {
                     Machine.BundleInstalled = planned != LaunchAction.Uninstall;
+                    // Burn uninstalls the older related bundles once this one is installed.
+                    Machine.Related.RemoveAll(r => Machine.BundleInstalled && r.Package == null && r.Operation == RelatedOperation.MajorUpgrade);
                 }
                 Machine.Save();
                 Call(() => ba.OnUnregisterBegin());

@@ -100,6 +100,23 @@ namespace Security.Tests.BA
             Assert.Equal(bundleCleaner ? $"/u {BundleUpgradeCode} /p \"PasswordManager\" /l \"{bundleLog}\"" : null, run.Engine.GetString("BUNDLE_CLEANER_PARAM"));
         }
 
+        [Fact]
+        public void Install_AfterAnUpgradeAndAnUninstall_IsNoUpgrade()
+        {
+            var machine = Related("PwdMgr_x64", RelatedOperation.MajorUpgrade);
+            foreach (var action in new[] { LaunchAction.Install, LaunchAction.Uninstall })
+            {
+                using var done = new BaRun(machine);
+                done.Answer(e => { e.Detect(IntPtr.Zero); e.Plan(action); e.Apply(IntPtr.Zero); });
+            }
+
+            using var run = new BaRun(machine);
+            run.Answer(e => { e.Detect(IntPtr.Zero); e.Plan(LaunchAction.Install); });
+
+            Assert.False(run.ViewModel.Upgrade);
+            Assert.Null(run.Engine.GetString("BUNDLE_CLEANER_PARAM"));
+        }
+
         [Theory]
         [InlineData(Restart.Prompt, 0, false, Result.None)]
         [InlineData(Restart.Prompt, 3010, true, Result.Restart)]
