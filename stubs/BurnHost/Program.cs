@@ -1,10 +1,11 @@
 // Example that does Burn's part for 004_PwdMgrBA (Burn, WiX v3's bundle engine, is the host program
 // that cannot run here). As Burn does, it creates the BA through BootstrapperCore's public
-// BootstrapperApplicationFactory, which reads App.config's wix.bootstrapper/host section (Burn's
-// BootstrapperCore.config), loads the assembly it names, creates the class that the assembly's
-// BootstrapperApplication attribute names, and hands it the engine (the stand-in of stubs/BurnEngine)
-// and the command. Command has no public constructor: StandInEngine.NewCommand sets its fields by
-// reflection. Then it starts the BA (its Run goes on an STA thread) and answers it until Quit.
+// BootstrapperApplicationFactory, which reads the wix.bootstrapper/host section of BurnHost.dll.config
+// (004's BootstrapperCore.config, which the bundle ships), loads the assembly it names, creates the
+// class that the assembly's BootstrapperApplication attribute names, and hands it the engine (the
+// stand-in of stubs/BurnEngine) and the command. Command has no public constructor:
+// StandInEngine.NewCommand sets its fields by reflection. Then it starts the BA (its Run goes on an STA
+// thread) and answers it until Quit.
 //
 // Usage (Windows): BurnHost [/install|/repair|/uninstall] [/quiet|/passive] [/norestart|/forcerestart] [NAME=value ...]
 // The machine's state is kept in machine.json beside this program; the engine's log goes to the console.

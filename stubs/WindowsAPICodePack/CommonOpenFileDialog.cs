@@ -1,6 +1,8 @@
 // Stands in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog (Windows API Code Pack, not
-// served): the members 004's InstallDirDlgViewModel uses, handing the work to WPF's
-// Microsoft.Win32.OpenFolderDialog (or OpenFileDialog when IsFolderPicker is false).
+// served): the members 004's InstallDirDlgViewModel uses, which always picks a folder. The work goes to
+// WPF's Microsoft.Win32.OpenFolderDialog, or on the .NET Framework (whose WPF has no folder dialog) to
+// Windows Forms' FolderBrowserDialog.
+using System.IO;
 using System.Windows;
 using Microsoft.Win32;
 
@@ -19,20 +21,28 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string Title { get; set; }
         public string InitialDirectory { get; set; }
         public string DefaultDirectory { get; set; }
-        /// <summary>The chosen folder (or file), set when ShowDialog returns Ok.</summary>
+        /// <summary>The chosen folder, set when ShowDialog returns Ok.</summary>
         public string FileName { get; private set; }
 
         public CommonFileDialogResult ShowDialog(Window owner)
         {
-            CommonItemDialog dialog = IsFolderPicker ? new OpenFolderDialog() : new OpenFileDialog();
-            dialog.Title = Title;
-            dialog.InitialDirectory = InitialDirectory;
-            dialog.DefaultDirectory = DefaultDirectory;
+#if NETFRAMEWORK
+            // It has no title and no default: it shows Title as its description and opens at DefaultDirectory
+            // when InitialDirectory does not exist. Its owner is the active window.
+            var dialog = new System.Windows.Forms.FolderBrowserDialog { Description = Title, SelectedPath = Directory.Exists(InitialDirectory) ? InitialDirectory : DefaultDirectory };
+            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            {
+                return CommonFileDialogResult.Cancel;
+            }
+            FileName = dialog.SelectedPath;
+#else
+            var dialog = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory, DefaultDirectory = DefaultDirectory };
             if (dialog.ShowDialog(owner) != true)
             {
                 return CommonFileDialogResult.Cancel;
             }
-            FileName = dialog is OpenFolderDialog folder ? folder.FolderName : ((OpenFileDialog)dialog).FileName;
+            FileName = dialog.FolderName;
+#endif
             return CommonFileDialogResult.Ok;
         }
     }
