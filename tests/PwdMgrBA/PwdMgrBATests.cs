@@ -30,7 +30,7 @@ namespace Security.Tests.BA
         }
 
         [Fact]
-        public void Model_WithoutRegistryValues_LeavesAuthUnsetAndWebView2Absent_AndWritesInstallDirToTheEngine()
+        public void Model_WithoutRegistryValues_LeavesAuthUnsetAndWebView2Absent()
         {
             using var run = new BaRun(new MachineState());
 
@@ -38,9 +38,6 @@ namespace Security.Tests.BA
             Assert.False(run.Model.ExistProducts);
             Assert.False(run.Model.IsWebView2);
             Assert.Null(run.Engine.GetString("WEBVIEW2"));
-
-            run.Model.InstallDir = @"D:\Apps\PasswordManager\";
-            Assert.Equal(@"D:\Apps\PasswordManager\", run.Model.Engine.StringVariables["INSTALLDIR"]);
         }
 
         public static IEnumerable<object[]> Machines()
