@@ -18,6 +18,7 @@ namespace PwdMgrBA
         private int page;
         private bool detected;
         private bool applying;
+        private bool applied;
         private IntPtr hwnd;
 
         /// <summary>Set once CompleteDlg is shown: the window may then close.</summary>
@@ -61,16 +62,15 @@ namespace PwdMgrBA
             ba.DetectComplete += (s, e) => Dispatcher.BeginInvoke(new Action(OnDetected));
             ba.PlanComplete += OnPlanComplete;
             ba.ApplyComplete += OnApplyComplete;
-            // Detection may have finished before this window subscribed (the engine runs it on its own thread).
-            if (PwdMgrBA.Model.Action != LaunchAction.Unknown || PwdMgrBA.Model.Result != 0)
-            {
-                Dispatcher.BeginInvoke(new Action(OnDetected));
-            }
+            // Detection may have finished before this window subscribed (the engine runs it on its own thread):
+            // checked once the dispatcher runs, when the ViewModel's handler has set the action.
+            Dispatcher.BeginInvoke(new Action(OnDetected));
         }
 
+        // A detection that has not ended yet (no action, no error result) calls again when it ends.
         private void OnDetected()
         {
-            if (detected)
+            if (detected || (PwdMgrBA.Model.Action == LaunchAction.Unknown && PwdMgrBA.Model.Result == 0))
             {
                 return;
             }
@@ -124,6 +124,7 @@ namespace PwdMgrBA
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 applying = false;
+                applied = true;
                 bool succeeded = PwdMgrBA.Model.Result == 0 || PwdMgrBA.Model.RestartRequest;
                 if (succeeded && PwdMgrBA.Model.Action == LaunchAction.Install)
                 {
@@ -183,13 +184,18 @@ namespace PwdMgrBA
             ShowComplete();
         }
 
-        // Before CompleteDlg, closing means cancel; while applying it is refused.
+        // Before CompleteDlg, closing means cancel; while applying it is refused; after the apply it
+        // goes on to CompleteDlg with the apply's result.
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (!Tarminate)
             {
                 e.Cancel = true;
-                if (!applying)
+                if (applied)
+                {
+                    ShowComplete();
+                }
+                else if (!applying)
                 {
                     OnCancel(sender, null);
                 }

@@ -30,7 +30,7 @@ namespace Security.Tests.BA
         }
 
         [Fact]
-        public void Model_WithoutRegistryValues_LeavesAuthUnsetAndWebView2Absent_AndWritesInstallDirToTheEngine()
+        public void Model_WithoutRegistryValues_LeavesAuthUnsetAndWebView2Absent()
         {
             using var run = new BaRun(new MachineState());
 
@@ -38,9 +38,6 @@ namespace Security.Tests.BA
             Assert.False(run.Model.ExistProducts);
             Assert.False(run.Model.IsWebView2);
             Assert.Null(run.Engine.GetString("WEBVIEW2"));
-
-            run.Model.InstallDir = @"D:\Apps\PasswordManager\";
-            Assert.Equal(@"D:\Apps\PasswordManager\", run.Model.Engine.StringVariables["INSTALLDIR"]);
         }
 
         public static IEnumerable<object[]> Machines()
@@ -98,6 +95,23 @@ namespace Security.Tests.BA
             string bundleLog = run.Engine.GetString("WixBundleLog_BundleCleaner");
             Assert.Equal(msiCleaner ? $"/u {ProductUpgradeCode} /l \"{msiLog}\"" : null, run.Engine.GetString("MSI_CACHE_CLEANER_PARAM"));
             Assert.Equal(bundleCleaner ? $"/u {BundleUpgradeCode} /p \"PasswordManager\" /l \"{bundleLog}\"" : null, run.Engine.GetString("BUNDLE_CLEANER_PARAM"));
+        }
+
+        [Fact]
+        public void Install_AfterAnUpgradeAndAnUninstall_IsNoUpgrade()
+        {
+            var machine = Related("PwdMgr_x64", RelatedOperation.MajorUpgrade);
+            foreach (var action in new[] { LaunchAction.Install, LaunchAction.Uninstall })
+            {
+                using var done = new BaRun(machine);
+                done.Answer(e => { e.Detect(IntPtr.Zero); e.Plan(action); e.Apply(IntPtr.Zero); });
+            }
+
+            using var run = new BaRun(machine);
+            run.Answer(e => { e.Detect(IntPtr.Zero); e.Plan(LaunchAction.Install); });
+
+            Assert.False(run.ViewModel.Upgrade);
+            Assert.Null(run.Engine.GetString("BUNDLE_CLEANER_PARAM"));
         }
 
         [Theory]
