@@ -104,12 +104,13 @@ namespace PwdMgrSettings.Pages
         /// <summary>
         /// The same rules as the web entries: hidden parameters and read-only passwords are not
         /// offered; an entry stops when it is disabled and needs a password when an editable one
-        /// is empty.
+        /// is empty. Wait steps carry no value and take part in neither.
         /// </summary>
         private static Row CreateRow(SsoAppListItem item)
         {
             var row = new Row { app = item, Name = item.Name, Comments = item.Comments, IconSource = item.IconSource };
-            var shown = item.ssoData.param
+            var steps = item.ssoData.param.Where(p => p.action != (int)SsoAppAdvancedParamViewModel.ACTION_TYPE.TYPE_WAIT).ToList();
+            var shown = steps
                 .Where(p => p.permission != AppSsoData.PARAM_PERMISSION.HIDE)
                 .Where(p => !(p.permission == AppSsoData.PARAM_PERMISSION.READ_ONLY && p.encrypted))
                 .ToList();
@@ -118,7 +119,7 @@ namespace PwdMgrSettings.Pages
                 row.editable.AddRange(shown.Select(p => new ParamChangeWindow.ParamItem(p)));
             }
             row.status = !item.ssoData.enabled ? ROW_STATUS.Stop
-                : item.ssoData.param.Any(p => p.permission == AppSsoData.PARAM_PERMISSION.CLIENT_READ && p.value.IsEmpty()) ? ROW_STATUS.NeedToChangePwd
+                : steps.Any(p => p.permission == AppSsoData.PARAM_PERMISSION.CLIENT_READ && p.value.IsEmpty()) ? ROW_STATUS.NeedToChangePwd
                 : ROW_STATUS.Working;
             return row;
         }
