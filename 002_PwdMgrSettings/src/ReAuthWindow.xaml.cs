@@ -53,8 +53,12 @@ namespace PwdMgrSettings
                 if (cmd != CMD_TYPE.UNKNOWN)
                 {
                     StatusText.Text = Properties.Resources.RcStrStatusSaving;
-                    // After an upload error the save sends every category again.
-                    await Task.Run(() => SettingsCtrl.GetInstance().SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ALL));
+                    // After an upload error the save sends every category again; what was stored is read again.
+                    await Task.Run(() =>
+                    {
+                        SettingsCtrl.GetInstance().SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ALL);
+                        SettingsCtrl.GetInstance().LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ALL);
+                    });
                     result = true;
                 }
             }

@@ -194,11 +194,13 @@ namespace PwdMgrSettings.Pages
                 {
                     settings.SetOneGateSsoWebData(webItems);
                     settings.SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO);
+                    settings.LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO);
                 }
                 else
                 {
                     settings.SetOneGateSsoAppData(appItems);
                     settings.SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO);
+                    settings.LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO);
                 }
                 MainWindow.GetSnackbar()?.ShowMessage(Properties.Resources.RcStrSaveSsoDataSucceeded);
             }
