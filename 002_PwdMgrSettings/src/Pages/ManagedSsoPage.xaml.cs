@@ -35,6 +35,7 @@ namespace PwdMgrSettings.Pages
             public SsoAppListItem app;
             public ROW_STATUS status;
             public List<ParamChangeWindow.ParamItem> editable = new List<ParamChangeWindow.ParamItem>();
+            public List<ParamChangeWindow.ParamItem> resetPwd = new List<ParamChangeWindow.ParamItem>();
 
             public string Name { get; set; }
             public string Comments { get; set; }
@@ -43,6 +44,7 @@ namespace PwdMgrSettings.Pages
                 : status == ROW_STATUS.NeedToChangePwd ? StaticImages.GetWarningIcon() : StaticImages.GetErrorIcon();
             public Visibility OpenUrlVisibility => string.IsNullOrEmpty(web?.ssoData.url) ? Visibility.Collapsed : Visibility.Visible;
             public Visibility EditVisibility => editable.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            public Visibility ResetPwdVisibility => resetPwd.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private List<SsoWebListItem> webItems = new List<SsoWebListItem>();
@@ -92,7 +94,8 @@ namespace PwdMgrSettings.Pages
                 WebSsoData.EDIT_PARAM_STATUS.NeedToChangePwd or WebSsoData.EDIT_PARAM_STATUS.NeedToUpdate => ROW_STATUS.NeedToChangePwd,
                 _ => ROW_STATUS.Stop,
             };
-            item.ssoData.GetMenuSettings(out _, out List<WebSsoData.SsoSettings> settingsList);
+            item.ssoData.GetMenuSettings(out List<WebSsoData.SsoSettings> pwdList, out List<WebSsoData.SsoSettings> settingsList);
+            row.resetPwd.AddRange(pwdList.Select(s => s.FindFirstEditableParamUserPassword()).Where(p => p != null).Select(p => new ParamChangeWindow.ParamItem(p)));
             foreach (WebSsoData.SsoSettings settings in settingsList)
             {
                 settings.GetEditMenuParams(out List<WebSsoData.SsoSettings.Param> editable);
@@ -155,23 +158,50 @@ namespace PwdMgrSettings.Pages
         {
             if ((sender as FrameworkElement)?.DataContext is Row row && row.web != null)
             {
-                ProcessCtrl.OpenWebSite(row.web.ssoData.url);
+                ProcessCtrl.OpenWebSite(row.web.ssoData.GetOpenUrl());
+            }
+        }
+
+        private void OnClickCopyUrl(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is Row row && row.web != null)
+            {
+                try
+                {
+                    Clipboard.SetText(row.web.ssoData.GetOpenUrl());
+                    MainWindow.GetSnackbar()?.ShowMessage(Properties.Resources.RcStrCopyUrl);
+                }
+                catch { }
+            }
+        }
+
+        private void OnClickEditParameters(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is Row row)
+            {
+                ChangeParams(row, row.editable);
             }
         }
 
         /// <summary>
-        /// Opens the editable parameters of the entry; changed values are written into the entry
-        /// and the managed web or app list is saved.
+        /// Opens the editable password of each of the entry's settings.
         /// </summary>
-        private void OnClickEditParameters(object sender, RoutedEventArgs e)
+        private void OnClickResetPwd(object sender, RoutedEventArgs e)
         {
-            if ((sender as FrameworkElement)?.DataContext is not Row row)
+            if ((sender as FrameworkElement)?.DataContext is Row row)
             {
-                return;
+                ChangeParams(row, row.resetPwd);
             }
+        }
 
+        /// <summary>
+        /// Opens the given parameters of the entry; changed values are written into the entry,
+        /// the managed web or app list is saved and read again.
+        /// </summary>
+        private void ChangeParams(Row row, List<ParamChangeWindow.ParamItem> list)
+        {
             var window = new ParamChangeWindow();
-            if (window.DoModal(Window.GetWindow(this), row.Name, row.Comments, row.editable) != MessageBoxResult.OK)
+            if (window.DoModal(Window.GetWindow(this), row.Name, row.Comments, list) != MessageBoxResult.OK)
             {
                 InitPage();
                 return;
