@@ -36,15 +36,20 @@ namespace PwdMgrSettings.Controls
 
         private void OnClickUserMenuButton(object sender, RoutedEventArgs e)
         {
-            // Backup and restore handle personal settings, so they follow the personal sign-on
-            // permission.
-            Visibility personal = SettingsCtrl.GetInstance().EnablePersonalSso ? Visibility.Visible : Visibility.Collapsed;
-            UserMenuBackupPersonalSettings.Visibility = personal;
-            UserMenuRestorePersonalSettings.Visibility = personal;
-
             UserMenuList.PlacementTarget = UserMenuButton;
             UserMenuList.Placement = PlacementMode.Bottom;
             UserMenuList.IsOpen = true;
+        }
+
+        /// <summary>
+        /// Backup and restore handle personal settings, so they follow the personal sign-on
+        /// permission however the menu opens (left or right click).
+        /// </summary>
+        private void OnOpenedUserMenu(object sender, RoutedEventArgs e)
+        {
+            Visibility personal = SettingsCtrl.GetInstance().EnablePersonalSso ? Visibility.Visible : Visibility.Collapsed;
+            UserMenuBackupPersonalSettings.Visibility = personal;
+            UserMenuRestorePersonalSettings.Visibility = personal;
         }
 
         private void OnClickUserMenuItem(object sender, RoutedEventArgs e)
