@@ -144,6 +144,9 @@ namespace OneGateCtrl
                         prop.Remove();
                     }
                 }
+                var session = StubState.Session();
+                data["is_offline_login"] = StubState.Flag(session, "is_offline_login");
+                data["is_desktop_sso"] = StubState.Flag(session, "is_desktop_sso");
                 res.Clear().Append(StubState.ToJson(data));
                 rsp.Clear().Append(StubState.ToJson(new JObject { ["succeeded"] = true, ["message"] = string.Empty, ["crypto_errors"] = new JArray() }));
                 return true;
