@@ -27,14 +27,22 @@ namespace OneGateCtrl
             }
         }
 
+        /// <summary>
+        /// Signing in again ends an invalid session.
+        /// </summary>
         public static bool ForceAuth(uint timeout, bool req_online)
         {
             var session = StubState.Session();
-            if (session == null || StubState.User((string)session["userid"]) == null)
+            var user = session == null ? null : StubState.User((string)session["userid"]);
+            if (user == null || (req_online && StubState.Flag(session, "is_offline_login")))
             {
                 return false;
             }
-            return !(req_online && StubState.Flag(session, "is_offline_login"));
+            if (user.Remove("is_invalid_session"))
+            {
+                StubState.Write(StubState.UserFile((string)session["userid"]), user);
+            }
+            return true;
         }
 
         public static bool CreateWebAPIUserAgent(StringBuilder sb)

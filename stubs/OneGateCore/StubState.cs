@@ -7,7 +7,8 @@
 //                      onegate_userid | compname, expiration}], temp_passwords {user id: expiration},
 //                      deactivation_code_expiration (expirations in Unix seconds)
 //   users/<id>.json    a OneGate user's data, as the service keeps it (licence flags only where written),
-//                      with "password" and "authenticators"
+//                      with "password" and "authenticators", and "is_invalid_session" while the service
+//                      holds the session invalid (until the user signs in again: ForceAuth)
 //   session.json       the signed-in user {userid, is_offline_login, is_desktop_sso}; absent when signed out
 //   cache/<id>.json    the offline cache of a user's last desktop sign-in
 using System;

@@ -2,6 +2,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using PwdMgrSettings.Data;
 using Xunit;
+using WrapForCS;
 using SESSION_STATUS = PwdMgrSettings.Data.SettingsCtrl.Instance.SESSION_STATUS;
 using ERR = PwdMgrSettings.Data.SettingsCtrl.ErrorStatus.ERR_STATUS_FLAG;
 
@@ -52,6 +53,21 @@ namespace Security.Tests.PwdMgrSettings
 
             Assert.Equal(SESSION_STATUS.LOGGED_IN, settings.CheckOneGateStatus());
             Assert.Equal("bob", settings.OneGateUserName);
+        }
+
+        [Fact]
+        public void StatusCheck_InvalidSessionEndsWithReAuthentication()
+        {
+            using var stub = new StubFolder();
+            SignIn(stub, "u1", "alice");
+            var user = stub.Read("users/u1.json");
+            user["is_invalid_session"] = true;
+            stub.Write("users/u1.json", user);
+            var settings = new SettingsCtrl.Instance();
+
+            Assert.Equal(SESSION_STATUS.INVALID_SESSION, settings.CheckOneGateStatus());
+            Assert.True(OneGateCtrlWrap.ForceAuth(1000, true));
+            Assert.Equal(SESSION_STATUS.LOGGED_IN, settings.CheckOneGateStatus());
         }
 
         [Fact]
