@@ -45,6 +45,17 @@ namespace OneGateCtrl
             return true;
         }
 
+        /// <summary>
+        /// Each carried managed entry replaces the stored one with its id; the others stay.
+        /// </summary>
+        private static void Merge(JArray stored, JArray carried)
+        {
+            foreach (var entry in carried ?? new JArray())
+            {
+                stored?.FirstOrDefault(o => JToken.DeepEquals(o["id"], entry["id"]))?.Replace(entry);
+            }
+        }
+
         public static bool CreateWebAPIUserAgent(StringBuilder sb)
         {
             var asm = typeof(OneGateCtrl).Assembly.GetName();
@@ -186,9 +197,19 @@ namespace OneGateCtrl
                     return false;
                 }
                 // Only the sign-on lists are the user's to change; licence, permission and secrets stay.
+                // The managed lists change only in the entries the save carries (005 leaves some out
+                // when it loads them); the personal lists are replaced.
                 foreach (var prop in JObject.Parse(req).Properties())
                 {
-                    if (IsCategory(prop.Name))
+                    if (prop.Name == "os_sso")
+                    {
+                        Merge(user[prop.Name]?["win"] as JArray, prop.Value["win"] as JArray);
+                    }
+                    else if (prop.Name == "web_sso" || prop.Name == "app_sso")
+                    {
+                        Merge(user[prop.Name] as JArray, prop.Value as JArray);
+                    }
+                    else if (IsCategory(prop.Name))
                     {
                         user[prop.Name] = prop.Value;
                     }

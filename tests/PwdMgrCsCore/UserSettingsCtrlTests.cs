@@ -23,7 +23,8 @@ namespace Security.Tests.PwdMgrCsCore
         public void SaveThenLoad_GatesListsByTheLicence(bool licensed)
         {
             using var stub = new StubFolder();
-            var user = new JObject { ["smarton_user_id"] = "alice", ["password"] = "pw" };
+            // The managed entry is the administrator's; the save changes it, matched by id.
+            var user = new JObject { ["smarton_user_id"] = "alice", ["password"] = "pw", ["os_sso"] = new JObject { ["win"] = new JArray(new JObject { ["id"] = 1 }) } };
             if (licensed)
             {
                 user["onegate_license"] = new JObject { ["sso"] = true, ["pc_login"] = true };
