@@ -139,6 +139,7 @@ namespace OneGateCtrl
             catch (Exception ex)
             {
                 msg.Clear().Append(ex.Message);
+                reason.Clear().Append(StubState.ToJson(new JObject { ["reason_msg"] = ex.Message, ["is_invalid_session"] = false }));
                 return false;
             }
         }
