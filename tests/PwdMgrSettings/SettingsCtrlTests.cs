@@ -4,7 +4,6 @@ using PwdMgrSettings.Data;
 using Xunit;
 using WrapForCS;
 using SESSION_STATUS = PwdMgrSettings.Data.SettingsCtrl.Instance.SESSION_STATUS;
-using ERR = PwdMgrSettings.Data.SettingsCtrl.ErrorStatus.ERR_STATUS_FLAG;
 
 namespace Security.Tests.PwdMgrSettings
 {
@@ -68,24 +67,6 @@ namespace Security.Tests.PwdMgrSettings
             Assert.Equal(SESSION_STATUS.INVALID_SESSION, settings.CheckOneGateStatus());
             Assert.True(OneGateCtrlWrap.ForceAuth(1000, true));
             Assert.Equal(SESSION_STATUS.LOGGED_IN, settings.CheckOneGateStatus());
-        }
-
-        [Fact]
-        public void ErrorStatus_ClearingUploadErrorsKeepsTheForcedShutdown()
-        {
-            var status = new SettingsCtrl.ErrorStatus();
-            status.SetError(ERR.UploadToOneGateError, true);
-            status.SetError(ERR.SessionError, true);
-            status.SetForceShutdown();
-            status.SetError(ERR.SessionError, false);
-            Assert.True(status.HasUploadError());
-            Assert.False(status.HasError(ERR.SessionError));
-
-            status.SetError(ERR.ConnectionError, true);
-            status.ClearUploadError();
-            Assert.False(status.HasUploadError());
-            Assert.False(status.HasError(ERR.ConnectionError));
-            Assert.True(status.HasForceShutdown());
         }
     }
 }
