@@ -27,14 +27,33 @@ namespace OneGateCtrl
             }
         }
 
+        /// <summary>
+        /// Signing in again ends an invalid session.
+        /// </summary>
         public static bool ForceAuth(uint timeout, bool req_online)
         {
             var session = StubState.Session();
-            if (session == null || StubState.User((string)session["userid"]) == null)
+            var user = session == null ? null : StubState.User((string)session["userid"]);
+            if (user == null || (req_online && StubState.Flag(session, "is_offline_login")))
             {
                 return false;
             }
-            return !(req_online && StubState.Flag(session, "is_offline_login"));
+            if (user.Remove("is_invalid_session"))
+            {
+                StubState.Write(StubState.UserFile((string)session["userid"]), user);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Each carried managed entry replaces the stored one with its id; the others stay.
+        /// </summary>
+        private static void Merge(JArray stored, JArray carried)
+        {
+            foreach (var entry in carried ?? new JArray())
+            {
+                stored?.FirstOrDefault(o => JToken.DeepEquals(o["id"], entry["id"]))?.Replace(entry);
+            }
         }
 
         public static bool CreateWebAPIUserAgent(StringBuilder sb)
@@ -120,6 +139,7 @@ namespace OneGateCtrl
             catch (Exception ex)
             {
                 msg.Clear().Append(ex.Message);
+                reason.Clear().Append(StubState.ToJson(new JObject { ["reason_msg"] = ex.Message, ["is_invalid_session"] = false }));
                 return false;
             }
         }
@@ -144,6 +164,9 @@ namespace OneGateCtrl
                         prop.Remove();
                     }
                 }
+                var session = StubState.Session();
+                data["is_offline_login"] = StubState.Flag(session, "is_offline_login");
+                data["is_desktop_sso"] = StubState.Flag(session, "is_desktop_sso");
                 res.Clear().Append(StubState.ToJson(data));
                 rsp.Clear().Append(StubState.ToJson(new JObject { ["succeeded"] = true, ["message"] = string.Empty, ["crypto_errors"] = new JArray() }));
                 return true;
@@ -175,9 +198,19 @@ namespace OneGateCtrl
                     return false;
                 }
                 // Only the sign-on lists are the user's to change; licence, permission and secrets stay.
+                // The managed lists change only in the entries the save carries (005 leaves some out
+                // when it loads them); the personal lists are replaced.
                 foreach (var prop in JObject.Parse(req).Properties())
                 {
-                    if (IsCategory(prop.Name))
+                    if (prop.Name == "os_sso")
+                    {
+                        Merge(user[prop.Name]?["win"] as JArray, prop.Value["win"] as JArray);
+                    }
+                    else if (prop.Name == "web_sso" || prop.Name == "app_sso")
+                    {
+                        Merge(user[prop.Name] as JArray, prop.Value as JArray);
+                    }
+                    else if (IsCategory(prop.Name))
                     {
                         user[prop.Name] = prop.Value;
                     }

@@ -2,8 +2,8 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using PwdMgrSettings.Data;
 using Xunit;
+using WrapForCS;
 using SESSION_STATUS = PwdMgrSettings.Data.SettingsCtrl.Instance.SESSION_STATUS;
-using ERR = PwdMgrSettings.Data.SettingsCtrl.ErrorStatus.ERR_STATUS_FLAG;
 
 namespace Security.Tests.PwdMgrSettings
 {
@@ -55,21 +55,18 @@ namespace Security.Tests.PwdMgrSettings
         }
 
         [Fact]
-        public void ErrorStatus_ClearingUploadErrorsKeepsTheForcedShutdown()
+        public void StatusCheck_InvalidSessionEndsWithReAuthentication()
         {
-            var status = new SettingsCtrl.ErrorStatus();
-            status.SetError(ERR.UploadToOneGateError, true);
-            status.SetError(ERR.SessionError, true);
-            status.SetForceShutdown();
-            status.SetError(ERR.SessionError, false);
-            Assert.True(status.HasUploadError());
-            Assert.False(status.HasError(ERR.SessionError));
+            using var stub = new StubFolder();
+            SignIn(stub, "u1", "alice");
+            var user = stub.Read("users/u1.json");
+            user["is_invalid_session"] = true;
+            stub.Write("users/u1.json", user);
+            var settings = new SettingsCtrl.Instance();
 
-            status.SetError(ERR.ConnectionError, true);
-            status.ClearUploadError();
-            Assert.False(status.HasUploadError());
-            Assert.False(status.HasError(ERR.ConnectionError));
-            Assert.True(status.HasForceShutdown());
+            Assert.Equal(SESSION_STATUS.INVALID_SESSION, settings.CheckOneGateStatus());
+            Assert.True(OneGateCtrlWrap.ForceAuth(1000, true));
+            Assert.Equal(SESSION_STATUS.LOGGED_IN, settings.CheckOneGateStatus());
         }
     }
 }

@@ -35,6 +35,7 @@ namespace PwdMgrSettings.Pages
             public SsoAppListItem app;
             public ROW_STATUS status;
             public List<ParamChangeWindow.ParamItem> editable = new List<ParamChangeWindow.ParamItem>();
+            public List<ParamChangeWindow.ParamItem> resetPwd = new List<ParamChangeWindow.ParamItem>();
 
             public string Name { get; set; }
             public string Comments { get; set; }
@@ -43,6 +44,7 @@ namespace PwdMgrSettings.Pages
                 : status == ROW_STATUS.NeedToChangePwd ? StaticImages.GetWarningIcon() : StaticImages.GetErrorIcon();
             public Visibility OpenUrlVisibility => string.IsNullOrEmpty(web?.ssoData.url) ? Visibility.Collapsed : Visibility.Visible;
             public Visibility EditVisibility => editable.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            public Visibility ResetPwdVisibility => resetPwd.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private List<SsoWebListItem> webItems = new List<SsoWebListItem>();
@@ -92,7 +94,8 @@ namespace PwdMgrSettings.Pages
                 WebSsoData.EDIT_PARAM_STATUS.NeedToChangePwd or WebSsoData.EDIT_PARAM_STATUS.NeedToUpdate => ROW_STATUS.NeedToChangePwd,
                 _ => ROW_STATUS.Stop,
             };
-            item.ssoData.GetMenuSettings(out _, out List<WebSsoData.SsoSettings> settingsList);
+            item.ssoData.GetMenuSettings(out List<WebSsoData.SsoSettings> pwdList, out List<WebSsoData.SsoSettings> settingsList);
+            row.resetPwd.AddRange(pwdList.Select(s => s.FindFirstEditableParamUserPassword()).Where(p => p != null).Select(p => new ParamChangeWindow.ParamItem(p)));
             foreach (WebSsoData.SsoSettings settings in settingsList)
             {
                 settings.GetEditMenuParams(out List<WebSsoData.SsoSettings.Param> editable);
@@ -104,12 +107,13 @@ namespace PwdMgrSettings.Pages
         /// <summary>
         /// The same rules as the web entries: hidden parameters and read-only passwords are not
         /// offered; an entry stops when it is disabled and needs a password when an editable one
-        /// is empty.
+        /// is empty. Wait steps carry no value and take part in neither.
         /// </summary>
         private static Row CreateRow(SsoAppListItem item)
         {
             var row = new Row { app = item, Name = item.Name, Comments = item.Comments, IconSource = item.IconSource };
-            var shown = item.ssoData.param
+            var steps = item.ssoData.param.Where(p => p.action != (int)SsoAppAdvancedParamViewModel.ACTION_TYPE.TYPE_WAIT).ToList();
+            var shown = steps
                 .Where(p => p.permission != AppSsoData.PARAM_PERMISSION.HIDE)
                 .Where(p => !(p.permission == AppSsoData.PARAM_PERMISSION.READ_ONLY && p.encrypted))
                 .ToList();
@@ -118,7 +122,7 @@ namespace PwdMgrSettings.Pages
                 row.editable.AddRange(shown.Select(p => new ParamChangeWindow.ParamItem(p)));
             }
             row.status = !item.ssoData.enabled ? ROW_STATUS.Stop
-                : item.ssoData.param.Any(p => p.permission == AppSsoData.PARAM_PERMISSION.CLIENT_READ && p.value.IsEmpty()) ? ROW_STATUS.NeedToChangePwd
+                : steps.Any(p => p.permission == AppSsoData.PARAM_PERMISSION.CLIENT_READ && p.value.IsEmpty()) ? ROW_STATUS.NeedToChangePwd
                 : ROW_STATUS.Working;
             return row;
         }
@@ -154,23 +158,50 @@ namespace PwdMgrSettings.Pages
         {
             if ((sender as FrameworkElement)?.DataContext is Row row && row.web != null)
             {
-                ProcessCtrl.OpenWebSite(row.web.ssoData.url);
+                ProcessCtrl.OpenWebSite(row.web.ssoData.GetOpenUrl());
+            }
+        }
+
+        private void OnClickCopyUrl(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is Row row && row.web != null)
+            {
+                try
+                {
+                    Clipboard.SetText(row.web.ssoData.GetOpenUrl());
+                    MainWindow.GetSnackbar()?.ShowMessage(Properties.Resources.RcStrCopyUrl);
+                }
+                catch { }
+            }
+        }
+
+        private void OnClickEditParameters(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is Row row)
+            {
+                ChangeParams(row, row.editable);
             }
         }
 
         /// <summary>
-        /// Opens the editable parameters of the entry; changed values are written into the entry
-        /// and the managed web or app list is saved.
+        /// Opens the editable password of each of the entry's settings.
         /// </summary>
-        private void OnClickEditParameters(object sender, RoutedEventArgs e)
+        private void OnClickResetPwd(object sender, RoutedEventArgs e)
         {
-            if ((sender as FrameworkElement)?.DataContext is not Row row)
+            if ((sender as FrameworkElement)?.DataContext is Row row)
             {
-                return;
+                ChangeParams(row, row.resetPwd);
             }
+        }
 
+        /// <summary>
+        /// Opens the given parameters of the entry; changed values are written into the entry,
+        /// the managed web or app list is saved and read again.
+        /// </summary>
+        private void ChangeParams(Row row, List<ParamChangeWindow.ParamItem> list)
+        {
             var window = new ParamChangeWindow();
-            if (window.DoModal(Window.GetWindow(this), row.Name, row.Comments, row.editable) != MessageBoxResult.OK)
+            if (window.DoModal(Window.GetWindow(this), row.Name, row.Comments, list) != MessageBoxResult.OK)
             {
                 InitPage();
                 return;
@@ -193,11 +224,13 @@ namespace PwdMgrSettings.Pages
                 {
                     settings.SetOneGateSsoWebData(webItems);
                     settings.SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO);
+                    settings.LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_WEB_SSO);
                 }
                 else
                 {
                     settings.SetOneGateSsoAppData(appItems);
                     settings.SaveOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO);
+                    settings.LoadOneGateUserData(UserSettingsCtrl.DATA_CATEGORY.ONEGATE_APP_SSO);
                 }
                 MainWindow.GetSnackbar()?.ShowMessage(Properties.Resources.RcStrSaveSsoDataSucceeded);
             }
