@@ -73,7 +73,6 @@ namespace PwdMgrAuthenticator.Pages
             System.Diagnostics.Trace.WriteLine("Page_Loaded", "QRAuthPage");
 
             DeviceList.Clear();
-            DeviceComboBox.Items.Refresh();
             nowPin = string.Empty;
             nowExpiration = 0;
             errorCount = 0;
@@ -95,6 +94,8 @@ namespace PwdMgrAuthenticator.Pages
             {
                 authenticators.Clear();
             }
+            // The emptied selection draws a QR code for no device; SetDeviceUI then selects anew.
+            DeviceComboBox.Items.Refresh();
 
             // Without a user set through Init, no lookup is made and the PIN boxes are hidden.
             if (String.IsNullOrEmpty(selectedUsername))
