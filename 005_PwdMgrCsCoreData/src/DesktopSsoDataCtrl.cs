@@ -29,7 +29,7 @@ namespace PwdMgrCsCore.Data
             // Authenticator instance
             public class AuthenticatorInstance : IDisposable
             {
-                public static int KEY_SIZE = 1024;
+                public static int KEY_SIZE = 2048;
 
                 public string apid { get; set; }
                 public string nickname { get; set; }

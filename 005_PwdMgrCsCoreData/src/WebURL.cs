@@ -334,7 +334,8 @@ namespace PwdMgrCsCore.Data
             }
             else
             {
-                parsedUri.Url = uri.ToString();
+                // The host's wildcards are put back in the address as well.
+                parsedUri.Url = uri.Scheme + "://" + stringBuilder2 + uri.ToString().Substring(uri.Scheme.Length + 3 + uri.Host.Length);
             }
             return parsedUri;
         }

@@ -13,6 +13,7 @@ namespace Security.Tests.PwdMgrCsCore
             using var device = new AuthenticatorInstance();
             string data = Pin.EncryptionWithEasyAES(device, "ap-1", "123456", 1700000000);
             Assert.Equal("123456", Pin.DecryptionWithEasyAES(device, "ap-1", data, 1700000000));
+            Assert.True(device.rsaKey.KeySize >= 2048);
         }
 
         /// <summary>

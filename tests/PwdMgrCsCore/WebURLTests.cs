@@ -29,6 +29,7 @@ namespace Security.Tests.PwdMgrCsCore
         [InlineData("*.Site.org/path?q=1", "//*.site.org/path?q=1", "*.site.org", "")]
         [InlineData("http://Site.org:8080/a", "http://site.org:8080/a", "http://site.org", "8080")]
         [InlineData("https://site.org/", "https://site.org/", "https://site.org", "443")]
+        [InlineData("https://*.Site.org:8080/a", "https://*.site.org:8080/a", "https://*.site.org", "8080")]
         public void SplitUri(string input, string url, string host, string port)
         {
             var parsed = WebURL.SplitUri(input);
