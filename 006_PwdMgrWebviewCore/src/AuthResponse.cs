@@ -66,7 +66,8 @@ namespace PwdMgrWebviewCore
         public bool SendResponse(string sessionId)
         {
             string strResponse = CreateResponse();
-            Trace.WriteLine(strResponse, "Response");
+            // The session values stay out of the log.
+            Trace.WriteLine($"result={result} http_status={http_status} err_reason={err_reason}", "Response");
             // The return value is whatever the parent-process call reports for delivery.
             return WrapForCS.ExecCtrlWrap.ResponseToParentProcess(sessionId, strResponse);
         }

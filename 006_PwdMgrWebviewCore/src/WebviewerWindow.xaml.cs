@@ -238,9 +238,10 @@ namespace PwdMgrWebviewCore
         private void OnClick_Clear(object sender, System.Windows.RoutedEventArgs e)
         {
             SetLoadingStatus();
-            // Replaces the page object but never navigates a frame to it, so Browse returns at
-            // once because its WebView2 core was never created.
+            // The new page starts over in the frame; Browse returns at once until its WebView2
+            // core is created.
             webViewerPage = new WebViewerPanel(options, statusEvt);
+            WebViewFrame.Navigate(webViewerPage);
             webViewerPage.Browse(URL.Text);
         }
     }

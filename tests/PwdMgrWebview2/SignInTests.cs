@@ -46,7 +46,13 @@ namespace Security.Tests.PwdMgrWebview2
             response.SetResultOfFailure(500, "earlier error");
             response.SetResultOfSuccess();
 
-            var json = await SendToParent(response);
+            var log = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            JObject json;
+            try { json = await SendToParent(response); }
+            finally { System.Diagnostics.Trace.Listeners.Remove(listener); }
+            Assert.DoesNotContain("og-session", log.ToString());
             Assert.True((bool)json["result"]);
             Assert.Equal(200, (int)json["http_status"]);
             Assert.Equal("og-session", (string)json["onegate_session"]);
