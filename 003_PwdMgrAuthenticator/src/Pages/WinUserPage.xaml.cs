@@ -139,13 +139,14 @@ namespace PwdMgrAuthenticator.Pages
             {
                 string username = string.Empty;
                 // With the name box hidden, the configured Windows id shown in SelectedUsername is
-                // used, paired with a password.
+                // used, paired with a password. The account picked in the combo box is reused only
+                // when it is that id's account, so a fuzzy match is never renamed to it.
                 if (WinUserNameEdit.Visibility == Visibility.Collapsed)
                 {
                     username = SelectedUsername.Text;
                     Trace.WriteLine(username, " Selected username");
 
-                    if (selectedUserInfo != null)
+                    if (selectedUserInfo != null && OsAccountData.IsMatchAccount(username, selectedUserInfo.accountInfo, true))
                     {
                         account = selectedUserInfo.Clone();
                     }
