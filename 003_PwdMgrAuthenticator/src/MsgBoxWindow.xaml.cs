@@ -274,12 +274,14 @@ namespace PwdMgrAuthenticator
         public static MessageBoxResult ShowMessageBox(Window owner, string messageBoxText, MessageBoxButton button, MessageBoxImage icon, int timeout = 0)
         {
             MsgBoxWindow msgbox = new();
+            // YesNoCancel shows Button2 as well, so its first two buttons read Yes and No.
+            bool yesNoCancel = (button == MessageBoxButton.YesNoCancel);
             return msgbox.DoModal(owner,
                                   messageBoxText,
                                   button,
                                   icon,
-                                  Properties.Resources.RcStrButtonOK,
-                                  null,
+                                  yesNoCancel ? Properties.Resources.RcStrButtonYes : Properties.Resources.RcStrButtonOK,
+                                  yesNoCancel ? Properties.Resources.RcStrButtonNo : null,
                                   timeout);
         }
 

@@ -278,9 +278,27 @@ namespace PwdMgrAuthenticator.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string RcStrButtonNo {
+            get {
+                return ResourceManager.GetString("RcStrButtonNo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string RcStrButtonOK {
             get {
                 return ResourceManager.GetString("RcStrButtonOK", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string RcStrButtonYes {
+            get {
+                return ResourceManager.GetString("RcStrButtonYes", resourceCulture);
             }
         }
 
