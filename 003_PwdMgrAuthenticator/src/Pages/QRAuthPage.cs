@@ -409,7 +409,7 @@ namespace PwdMgrAuthenticator.Pages
                 }
 
                 // 乱数を生成、PINはクライアントが保存する
-                nowPin = String.Format("{0:000000}", RandomNumberGenerator.GetInt32(0, 999999));
+                nowPin = String.Format("{0:000000}", RandomNumberGenerator.GetInt32(0, 1000000));
 
                 // 時刻に変換
                 var expirationTime = System.DateTime.Now.AddSeconds(MAX_PIN_EXPIRATION_SEC);
