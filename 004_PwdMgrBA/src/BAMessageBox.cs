@@ -12,6 +12,8 @@ namespace PwdMgrBA
     {
         private static nint hHook;
         private static nint hOwner;
+        // Kept in a field so the delegate lives as long as the native hook that calls it.
+        private static readonly WinAPI.HOOKPROC hookProc = new WinAPI.HOOKPROC(CBTProc);
 
         private static nint CBTProc(int nCode, nint wParam, nint lParam)
         {
@@ -39,7 +41,7 @@ namespace PwdMgrBA
             hOwner = owner;
             var module = WinAPI.GetWindowLong(owner, WinAPI.GWLP_HINSTANCE);
             var tid = WinAPI.GetCurrentThreadId();
-            hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, new WinAPI.HOOKPROC(CBTProc), module, tid);
+            hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, hookProc, module, tid);
         }
 
         public static WIN.MessageBoxResult Show(WIN.Window window, string message, string title, WIN.MessageBoxButton button, WIN.MessageBoxImage icon)
