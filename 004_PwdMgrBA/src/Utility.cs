@@ -165,11 +165,18 @@ namespace PwdMgrBA
 
             foreach (var proc in Process.GetProcessesByName(myproc.ProcessName))
             {
-                if (proc.Id != myproc.Id && // excepts my process
-                    proc.MainModule.FileName.Contains(myproc.MainModule.ModuleName) &&
-                    proc.MainModule.FileName.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)))
+                try
                 {
-                    return WinAPI.SetForegroundWindow(proc.MainWindowHandle);
+                    if (proc.Id != myproc.Id && // excepts my process
+                        proc.MainModule.FileName.Contains(myproc.MainModule.ModuleName) &&
+                        proc.MainModule.FileName.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)))
+                    {
+                        return WinAPI.SetForegroundWindow(proc.MainWindowHandle);
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // A process of another session or an elevated one cannot have its modules read; it is skipped.
                 }
             }
 
