@@ -150,9 +150,11 @@ namespace PwdMgrBA
 
             WinAPI.SHGetStockIconInfo((uint)WinAPI.SHSTOCKICONID.SIID_SHIELD, WinAPI.SHGSI_ICON | WinAPI.SHGSI_SMALLICON, ref iconStruct);
 
-            return WINIP.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.Icon.FromHandle(iconStruct.hIcon).Handle,
-                                                             Int32Rect.Empty,
-                                                             BitmapSizeOptions.FromEmptyOptions());
+            var bms = WINIP.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.Icon.FromHandle(iconStruct.hIcon).Handle,
+                                                                Int32Rect.Empty,
+                                                                BitmapSizeOptions.FromEmptyOptions());
+            WinAPI.DestroyIcon(iconStruct.hIcon);
+            return bms;
         }
 
         /// <summary>
