@@ -15,7 +15,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel = 2,
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : System.IDisposable
     {
         public bool IsFolderPicker { get; set; }
         public string Title { get; set; }
@@ -44,6 +44,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             FileName = dialog.FolderName;
 #endif
             return CommonFileDialogResult.Ok;
+        }
+
+        /// <summary>The real dialog frees its native dialog here; this one holds nothing between calls.</summary>
+        public void Dispose()
+        {
         }
     }
 }
