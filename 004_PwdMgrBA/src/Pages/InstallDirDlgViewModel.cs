@@ -69,21 +69,21 @@ namespace PwdMgrBA.Pages
 		{
 			// Opens at the current folder. DefaultDirectory, the 64-bit Program Files folder,
 			// applies when that folder cannot be used.
-			using (CommonOpenFileDialog folderPicker = new CommonOpenFileDialog
+			CommonOpenFileDialog folderPicker = new CommonOpenFileDialog
 			{
 				IsFolderPicker = true,
 				Title = Localize.GetStringResources("BrowseDlg_DlgTitle"),
 				InitialDirectory = InstallDir,
 				DefaultDirectory = System.Environment.ExpandEnvironmentVariables("%ProgramW6432%"),
-			})
+			};
+
+			// ダイアログを表示する
+			if (folderPicker.ShowDialog(PwdMgrBA.mainWindow) == CommonFileDialogResult.Ok)
 			{
-				// ダイアログを表示する
-				if (folderPicker.ShowDialog(PwdMgrBA.mainWindow) == CommonFileDialogResult.Ok)
-				{
-					// A backslash is appended, e.g. C:\Tools becomes C:\Tools\.
-					InstallDir = folderPicker.FileName + "\\";
-				}
+				// A backslash is appended, e.g. C:\Tools becomes C:\Tools\.
+				InstallDir = folderPicker.FileName + "\\";
 			}
+			folderPicker.Dispose();
 		}
 	}
 }
