@@ -150,9 +150,11 @@ namespace PwdMgrBA
 
             WinAPI.SHGetStockIconInfo((uint)WinAPI.SHSTOCKICONID.SIID_SHIELD, WinAPI.SHGSI_ICON | WinAPI.SHGSI_SMALLICON, ref iconStruct);
 
-            return WINIP.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.Icon.FromHandle(iconStruct.hIcon).Handle,
-                                                             Int32Rect.Empty,
-                                                             BitmapSizeOptions.FromEmptyOptions());
+            var bms = WINIP.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.Icon.FromHandle(iconStruct.hIcon).Handle,
+                                                                Int32Rect.Empty,
+                                                                BitmapSizeOptions.FromEmptyOptions());
+            WinAPI.DestroyIcon(iconStruct.hIcon);
+            return bms;
         }
 
         /// <summary>
@@ -165,11 +167,18 @@ namespace PwdMgrBA
 
             foreach (var proc in Process.GetProcessesByName(myproc.ProcessName))
             {
-                if (proc.Id != myproc.Id && // excepts my process
-                    proc.MainModule.FileName.Contains(myproc.MainModule.ModuleName) &&
-                    proc.MainModule.FileName.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)))
+                try
                 {
-                    return WinAPI.SetForegroundWindow(proc.MainWindowHandle);
+                    if (proc.Id != myproc.Id && // excepts my process
+                        proc.MainModule.FileName.Contains(myproc.MainModule.ModuleName) &&
+                        proc.MainModule.FileName.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)))
+                    {
+                        return WinAPI.SetForegroundWindow(proc.MainWindowHandle);
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // A process of another session or an elevated one cannot have its modules read; it is skipped.
                 }
             }
 

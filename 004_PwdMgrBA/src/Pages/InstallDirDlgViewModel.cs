@@ -83,6 +83,7 @@ namespace PwdMgrBA.Pages
 				// A backslash is appended, e.g. C:\Tools becomes C:\Tools\.
 				InstallDir = folderPicker.FileName + "\\";
 			}
+			folderPicker.Dispose();
 		}
 	}
 }
