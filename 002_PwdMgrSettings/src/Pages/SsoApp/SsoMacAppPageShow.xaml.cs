@@ -34,8 +34,9 @@ public partial class SsoMacAppPageShow : PageFunction<string>
 
 	void Page_Loaded(Object sender, RoutedEventArgs e)
     {
-		// Added on every load; the ExtraData passed on navigation replaces any item set through
-		// InitPage.
+		// Removed first so that a page loaded again registers the handler only once; the
+		// ExtraData passed on navigation replaces any item set through InitPage.
+		this.NavigationService.LoadCompleted -= NavigationService_LoadCompleted;
 		this.NavigationService.LoadCompleted += NavigationService_LoadCompleted;
 		this.InitParameters(this.selectedItem);
 	}
@@ -49,9 +50,12 @@ public partial class SsoMacAppPageShow : PageFunction<string>
 
 	private void NavigationService_LoadCompleted(object sender, NavigationEventArgs e)
 	{
-		// ExtraData must be an SsoAppListItem or null, otherwise the cast throws.
-		var item = (SsoAppListItem?)e.ExtraData;
-		this.selectedItem = item;   // [ nullable ]
+		if (e.Content != this)
+		{
+			return;
+		}
+		// A missing or wrongly typed ExtraData keeps the item set through InitPage.
+		this.selectedItem = e.ExtraData as SsoAppListItem ?? this.selectedItem;
 		this.InitParameters(this.selectedItem);
 	}
 

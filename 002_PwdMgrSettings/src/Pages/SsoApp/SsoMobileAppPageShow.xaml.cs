@@ -30,6 +30,8 @@ namespace PwdMgrSettings.Pages.SsoApp
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            // Removed first so that a page loaded again registers the handler only once.
+            NavigationService.LoadCompleted -= NavigationService_LoadCompleted;
             NavigationService.LoadCompleted += NavigationService_LoadCompleted;
             InitParameters(selectedItem);
         }
@@ -41,8 +43,12 @@ namespace PwdMgrSettings.Pages.SsoApp
 
         private void NavigationService_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            var retItem = (SsoAppListItem?)e.ExtraData;
-            selectedItem = retItem;
+            if (e.Content != this)
+            {
+                return;
+            }
+            // A missing or wrongly typed ExtraData keeps the item set through InitPage.
+            selectedItem = e.ExtraData as SsoAppListItem ?? selectedItem;
             InitParameters(selectedItem);
         }
 

@@ -47,7 +47,8 @@ namespace PwdMgrSettings.Pages.SsoApp
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // Navigation can deliver the entry after Loaded, so the page fills itself again once
-            // loading completes.
+            // loading completes. Removed first so that a page loaded again registers it only once.
+            NavigationService.LoadCompleted -= NavigationService_LoadCompleted;
             NavigationService.LoadCompleted += NavigationService_LoadCompleted;
 
             // Fills the page from whatever InitPage supplied; a null item leaves the fields as
@@ -62,10 +63,12 @@ namespace PwdMgrSettings.Pages.SsoApp
 
         private void NavigationService_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            // A missing or wrongly typed ExtraData yields null, which InitParameters treats as
-            // nothing to show.
-            var item = e.ExtraData as SsoAppListItem;
-            selectedItem = item;
+            if (e.Content != this)
+            {
+                return;
+            }
+            // A missing or wrongly typed ExtraData keeps the entry set by InitPage.
+            selectedItem = e.ExtraData as SsoAppListItem ?? selectedItem;
 
             InitParameters(selectedItem);
         }

@@ -48,8 +48,8 @@ namespace PwdMgrSettings.Pages.SsoOs
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            // Added on every Loaded, so a page loaded more than once registers the handler again
-            // and runs it that many times.
+            // Removed first so that a page loaded again registers the handler only once.
+            NavigationService.LoadCompleted -= NavigationService_LoadCompleted;
             NavigationService.LoadCompleted += NavigationService_LoadCompleted;
 
             // 選択されたアイテムを初期化する
@@ -69,10 +69,12 @@ namespace PwdMgrSettings.Pages.SsoOs
         /// </summary>
         private void NavigationService_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            // The direct cast throws if the extra data is not an SsoOsListItem; a null extra data
-            // leaves the page without an item.
-            SsoOsListItem selectedItem = (SsoOsListItem)e.ExtraData;
-            this.selectedItem = selectedItem;
+            if (e.Content != this)
+            {
+                return;
+            }
+            // A missing or wrongly typed extra data keeps the item set by InitPage.
+            selectedItem = e.ExtraData as SsoOsListItem ?? selectedItem;
 
             // 選択されたアイテムを初期化する
             InitParameters(selectedItem);
