@@ -47,6 +47,7 @@ namespace PwdMgrSettings.Pages.SsoApp
 		private void Page_Unloaded(object sender, RoutedEventArgs e)
 		{
 			selectedItem = null;
+			StopDrawTimer();
 		}
 
 		/// <summary>
@@ -576,10 +577,12 @@ namespace PwdMgrSettings.Pages.SsoApp
 		}
 
 		/// <summary>
-		/// Fires immediately and then every 500 ms; each start creates a new timer.
+		/// Fires immediately and then every 500 ms; each start stops a running timer and creates a
+		/// new one.
 		/// </summary>
 		private void StartDrawTimer()
 		{
+			StopDrawTimer();
 			TimerCallback tm = new TimerCallback(drawTimer_Tick);
 			drawTimer = new System.Threading.Timer(tm, null, 0, 500);
 		}

@@ -75,6 +75,7 @@ namespace PwdMgrSettings.Pages.SsoApp
 
       private void Page_Unloaded(object sender, RoutedEventArgs e)
       {
+         this.StopDrawTimer();
       }
 
       public void InitPage(bool enableCancel, bool notFocus = false)

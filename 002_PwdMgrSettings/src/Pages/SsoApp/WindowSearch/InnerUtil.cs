@@ -1,7 +1,8 @@
 namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
 {
     /// <summary>
-    /// Lenient parsers: null or unparsable input gives false or 0 instead of throwing.
+    /// Lenient parsers: null or unparsable input gives false or 0 instead of throwing. Also a
+    /// timer stop that returns only once a tick already running has finished.
     /// </summary>
     internal class InnerUtil
     {
@@ -34,6 +35,20 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
             }
 
             return 0;
+        }
+
+        public static void DisposeAndWait(System.Threading.Timer? timer)
+        {
+            if (timer == null)
+            {
+                return;
+            }
+
+            using (var done = new System.Threading.ManualResetEvent(false))
+            {
+                timer.Dispose(done);
+                done.WaitOne();
+            }
         }
     }
 }

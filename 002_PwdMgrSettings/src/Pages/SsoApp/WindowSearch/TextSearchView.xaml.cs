@@ -82,9 +82,9 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
         private void Window_Unloaded(object sender, EventArgs e)
         {
             spuitMessageView.Close();
-            // Stop the timer before the hook ends so no tick draws again after the frame has been
-            // cleared.
-            redrawTimer.Dispose();
+            // Stop the timer, and wait for a running tick, before the hook ends so no tick draws
+            // again after the frame has been cleared.
+            InnerUtil.DisposeAndWait(redrawTimer);
             redrawTimer = null;
             EndHook();
             drawPanel.Refresh();
@@ -136,9 +136,14 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
             {
                 if (IsMouseOverOnMediumPlusProcess())
                 {
-                    // Window calls must run on the UI thread, hence Invoke from the timer thread;
-                    // the popup sits 20 pixels right of and below the cursor.
-                    this.Dispatcher.Invoke(new Action(() => {
+                    // Window calls must run on the UI thread, hence BeginInvoke from the timer
+                    // thread, which the unload waits for; the popup sits 20 pixels right of and
+                    // below the cursor, and is not shown once the unload has closed it.
+                    this.Dispatcher.BeginInvoke(new Action(() => {
+                        if (redrawTimer == null)
+                        {
+                            return;
+                        }
                         spuitMessageView.Left = System.Windows.Forms.Cursor.Position.X + 20;
                         spuitMessageView.Top = System.Windows.Forms.Cursor.Position.Y + 20;
                         spuitMessageView.Show();
@@ -146,7 +151,7 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
                 }
                 else
                 {
-                    this.Dispatcher.Invoke(new Action(() => {
+                    this.Dispatcher.BeginInvoke(new Action(() => {
                         spuitMessageView.Hide();
                     }));
                 }

@@ -77,7 +77,8 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
         {
             // cleanup
             spuitMessageView.Close();
-            redrawTimer?.Dispose();
+            // Waits for a running tick, so none draws after the refresh below.
+            InnerUtil.DisposeAndWait(redrawTimer);
             redrawTimer = null;
             EndHook();
             drawWindow.Refresh();
@@ -162,10 +163,16 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
             if (mediumProcess) //中整合性レベル以上のプロセスが稼働しているかチェック
             {
                 // 通知の表示位置調整
+                // BeginInvoke, since the unload waits for this tick on the UI thread; the message
+                // is not shown once the unload has closed it.
                 if (IsMouseOverOnMediumPlusProcess())
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (redrawTimer == null)
+                        {
+                            return;
+                        }
                         spuitMessageView.Left = System.Windows.Forms.Cursor.Position.X + 20;
                         spuitMessageView.Top = System.Windows.Forms.Cursor.Position.Y + 20;
 
@@ -174,7 +181,7 @@ namespace PwdMgrSettings.Pages.SsoApp.WindowSearch
                 }
                 else
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    Dispatcher.BeginInvoke(new Action(() =>
                     {
                         spuitMessageView.Hide();
                     }));
