@@ -50,8 +50,12 @@ namespace PwdMgrSettings.Pages.SsoApp
 
             DataContext = viewModel;
 
-            // Escape triggers the cancel command, which closes the dialog with a false result.
-            CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            // Escape triggers the cancel command, which closes the dialog with a false result. The
+            // command is static, so it gets its gesture once.
+            if (CommandCancel.InputGestures.Count == 0)
+            {
+                CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            }
         }
 
         /// <summary>
@@ -128,6 +132,8 @@ namespace PwdMgrSettings.Pages.SsoApp
 
                 SsoAppAdvancedParamViewModel? m = (sender as Control)?.DataContext as SsoAppAdvancedParamViewModel;
                 m.SetInspectData(param, settingType);
+                // The outlines follow the window the target was picked in.
+                currentHWnd = view.GetCurrentPointHwnd();
                 int index = viewModel.Params.IndexOf(m);
                 // Writes the picked target only when the row's index exists in inspectData, so the
                 // two lists keep the same length.
@@ -401,7 +407,8 @@ namespace PwdMgrSettings.Pages.SsoApp
             }
 
             // The callback runs on a thread-pool thread, first at once and then every 500 ms. It
-            // only reads currentParam, which the focus handlers set on the UI thread.
+            // reads currentParam, which the focus handlers set on the UI thread, and reads the rows
+            // and targets on the UI thread, where they change.
             System.Threading.TimerCallback tcb = this.drawTimer_Tick;
             this.drawTimer = new System.Threading.Timer(tcb, null, 0, 500);
         }
@@ -433,10 +440,17 @@ namespace PwdMgrSettings.Pages.SsoApp
                 }
                 this.previousParam = m;
 
-                string data = JsonHelper.Serialize(this.inspectData);
+                // The targets and the row index are read together, so they match each other.
+                string data = string.Empty;
+                int index = -1;
+                this.Dispatcher.Invoke(() =>
+                {
+                    data = JsonHelper.Serialize(this.inspectData);
+                    index = viewModel.GetParamIndex(m);
+                });
 
                 // The target window is searched for again only when the cached handle is no longer
-                // a live window, which includes the initial zero handle.
+                // a live window, which includes the initial zero handle; a pick replaces it.
                 if (!WindowSearch.NativesUser32.IsWindow(this.currentHWnd))
                 {
                     this.currentHWnd = WindowSearch.Natives.FindAutoInputTargetWindow(data);
@@ -444,7 +458,6 @@ namespace PwdMgrSettings.Pages.SsoApp
                 
                 if (this.currentHWnd != IntPtr.Zero)
                 {
-                    int index = viewModel.GetParamIndex(m);
                     WindowSearch.Natives.DrawTargetRectangle(data, this.currentHWnd, index);
                 }
             }
