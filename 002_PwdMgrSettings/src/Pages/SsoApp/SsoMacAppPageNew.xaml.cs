@@ -123,6 +123,9 @@ public partial class SsoMacAppPageNew : PageFunction<string>
 
 		this.inspectAppSso = null;
 
+		// Back to the default condition; its Checked handler sets the labels again.
+		SsoParamConditionPrefix.IsChecked = true;
+
 		// Comes after all field resets, because setting the text may raise change handlers that
 		// set the flag again.
 		this.IsEdited = false;

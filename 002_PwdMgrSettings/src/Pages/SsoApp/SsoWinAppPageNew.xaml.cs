@@ -117,6 +117,8 @@ namespace PwdMgrSettings.Pages.SsoApp
          this.SsoParamType.SelectedIndex = -1;
          this.AdvancedParameterEditButton.IsEnabled = false;
          this.SsoParamSubTitleSpuitButton.IsEnabled = false;
+         // Back to the default condition; its Checked handler sets the labels again.
+         this.SsoParamConditionPrefix.IsChecked = true;
 
          this.IsEdited = false;
          if (!notFocus)

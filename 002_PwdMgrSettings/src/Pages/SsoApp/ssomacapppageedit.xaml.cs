@@ -121,8 +121,9 @@ namespace PwdMgrSettings.Pages.SsoApp
             SsoComment.IsErrorStyle = false;
             WarnValidationError.Visibility = Visibility.Collapsed;
 
-            // inspectAppSso must be null here for a new snapshot to be built. InitPage does not
-            // reset it, so after the first call this returns the earlier entry's snapshot.
+            // inspectAppSso must be null here for a new snapshot to be built, so the earlier
+            // entry's snapshot is dropped first.
+            inspectAppSso = null;
             inspectAppSso = CreateInspectData();
 
             SsoName.SetFocus();
