@@ -75,6 +75,7 @@ namespace PwdMgrSettings.Pages.SsoApp
 
       private void Page_Unloaded(object sender, RoutedEventArgs e)
       {
+         this.StopDrawTimer();
       }
 
       public void InitPage(bool enableCancel, bool notFocus = false)
@@ -116,6 +117,8 @@ namespace PwdMgrSettings.Pages.SsoApp
          this.SsoParamType.SelectedIndex = -1;
          this.AdvancedParameterEditButton.IsEnabled = false;
          this.SsoParamSubTitleSpuitButton.IsEnabled = false;
+         // Back to the default condition; its Checked handler sets the labels again.
+         this.SsoParamConditionPrefix.IsChecked = true;
 
          this.IsEdited = false;
          if (!notFocus)
