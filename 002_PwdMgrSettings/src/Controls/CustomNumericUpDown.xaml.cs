@@ -78,16 +78,16 @@ namespace PwdMgrSettings.Controls
         public static readonly DependencyProperty IntervalProperty = DependencyProperty.Register("Interval", typeof(int), typeof(CustomNumericUpDown));
 
         /// <summary>
-        /// Steps from the current text, with empty text counting as 0. The bound check happens
-        /// before adding, so the text can overshoot; TextChanged then clamps it. Example: max 250,
-        /// step 100, text 200 gives 300, which becomes 250.
+        /// Steps from the current text, with empty or unparsable text counting as 0. The bound
+        /// check happens before adding, so the text can overshoot; TextChanged then clamps it.
+        /// Example: max 250, step 100, text 200 gives 300, which becomes 250.
         /// </summary>
         private void ButtonUP_Click(object sender, RoutedEventArgs e)
         {
             int oldValue = 0;
             if (!string.IsNullOrEmpty(NumberTextBox.Text))
             {
-                oldValue = System.Convert.ToInt32(NumberTextBox.Text);
+                int.TryParse(NumberTextBox.Text, out oldValue);
             }
             if (oldValue < MaxValue) { NumberTextBox.Text = (oldValue + Interval).ToString(); }
         }
@@ -97,7 +97,7 @@ namespace PwdMgrSettings.Controls
             int oldValue = 0;
             if (!string.IsNullOrEmpty(NumberTextBox.Text))
             {
-                oldValue = System.Convert.ToInt32(NumberTextBox.Text);
+                int.TryParse(NumberTextBox.Text, out oldValue);
             }
             if (oldValue > MinValue) { NumberTextBox.Text = (oldValue - Interval).ToString(); }
         }
@@ -133,7 +133,7 @@ namespace PwdMgrSettings.Controls
             }
             else if ((e.Key < Key.NumPad0 || e.Key > Key.NumPad9) && (e.Key < Key.D0 || e.Key > Key.D9))
             {
-                if (e.Key != Key.Escape && e.Key != Key.Tab && e.Key != Key.CapsLock && e.Key != Key.LeftShift && e.Key != Key.LeftCtrl && e.Key != Key.LWin && e.Key != Key.LeftAlt && e.Key != Key.RightAlt && e.Key != Key.RightCtrl && e.Key != Key.RightShift && e.Key != Key.Left && e.Key != Key.Up && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Enter && e.Key != Key.Delete && e.Key != Key.System)
+                if (e.Key != Key.Escape && e.Key != Key.Tab && e.Key != Key.CapsLock && e.Key != Key.LeftShift && e.Key != Key.LeftCtrl && e.Key != Key.LWin && e.Key != Key.LeftAlt && e.Key != Key.RightAlt && e.Key != Key.RightCtrl && e.Key != Key.RightShift && e.Key != Key.Left && e.Key != Key.Up && e.Key != Key.Down && e.Key != Key.Right && e.Key != Key.Enter && e.Key != Key.Delete && e.Key != Key.Back && e.Key != Key.System)
                 {
                     e.Handled = true;
                 }
