@@ -30,8 +30,13 @@ namespace PwdMgrSettings.Controls
             var popup = (ComboBoxPopup)Template.FindName("PART_Popup", this);
             // Example: Width 200 with an offset of -8 gives a text box width of 192.
             textbox.Width = Width + popup.RelativeHorizontalOffset;
+            // The default MaxLength never raises OnMaxLengthChanged, so it is handed over here.
+            textbox.MaxLength = MaxLength;
 
+            // Removed first so a control that is loaded again keeps one handler of each.
+            DataObject.RemovePastingHandler(textbox, OnPasteTextField);
             DataObject.AddPastingHandler(textbox, OnPasteTextField);
+            RemoveHandler(PreviewKeyDownEvent, new KeyEventHandler(OnPreviewKeyDown));
             // Passing true still catches Tab after the template's own handlers have marked the key
             // handled.
             AddHandler(PreviewKeyDownEvent, new KeyEventHandler(OnPreviewKeyDown), true);
@@ -57,13 +62,14 @@ namespace PwdMgrSettings.Controls
             System.Windows.Controls.TextBox? text_box = sender as System.Windows.Controls.TextBox;
             // Get the text of the clipboard
             string? s = e.SourceDataObject.GetData(DataFormats.UnicodeText, true) as string;
-            // Example: with MaxLength 5, pasting "abcdefgh" inserts "abcde".
-            int maxLen = text_box!.MaxLength;
+            // Room left beside the text that stays. Example: with MaxLength 5 and "ab" typed,
+            // pasting "abcdefgh" inserts "abc".
+            int maxLen = text_box!.MaxLength - (text_box.Text.Length - text_box.SelectionLength);
 
             // If the length of the pasted text is longer than maxLen, cut the text.
             if (s!.Length > maxLen)
             {
-                s = s.Substring(0, maxLen);
+                s = s.Substring(0, System.Math.Max(maxLen, 0));
             }
 
             // Replace the selected text with pasting text
