@@ -497,10 +497,11 @@ namespace PwdMgrSettings.Controls
             // Non-text data is left to the default paste handling.
             if (!e.SourceDataObject.GetDataPresent(DataFormats.UnicodeText, true)) { return; }
             var text = e.SourceDataObject.GetData(DataFormats.UnicodeText, true) as string;
-            // Clips the pasted text itself, for example a 200-character paste with the default 128
-            // keeps the first 128 characters.
-            if (text.Length > MaxTextLength) {
-                text = text.Substring(0, MaxTextLength);
+            // Clips the pasted text to the room left beside the text that stays, for example a
+            // 200-character paste into 28 characters with the default 128 keeps the first 100.
+            var room = MaxTextLength - (TextBoxField.Text.Length - TextBoxField.SelectionLength);
+            if (text.Length > room) {
+                text = text.Substring(0, System.Math.Max(room, 0));
             }
             // Replaces the current selection, then moves the caret past the inserted text.
             TextBoxField.SelectedText = text;
