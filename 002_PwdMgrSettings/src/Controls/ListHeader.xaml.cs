@@ -13,7 +13,7 @@ namespace PwdMgrSettings.Controls
         public ObservableCollection<KeyValuePair<string, string>> SorterCategories { get; set; } = new ObservableCollection<KeyValuePair<string, string>>();
 
         public static DependencyProperty AddButtonTextProperty = DependencyProperty.Register(nameof(AddButtonLabel), typeof(string), typeof(ListHeader));
-        public static DependencyProperty AddButtonEnabledProperty = DependencyProperty.Register(nameof(AddButtonEnabled), typeof(bool), typeof(ListHeader));
+        public static DependencyProperty AddButtonEnabledProperty = DependencyProperty.Register(nameof(AddButtonEnabled), typeof(bool), typeof(ListHeader), new PropertyMetadata(true));
 
         public delegate void AddEventHandler(object sender, RoutedEventArgs e);
         public event AddEventHandler? OnAddEvent;
@@ -48,8 +48,8 @@ namespace PwdMgrSettings.Controls
         }
         public bool AddButtonEnabled
         {
-            get => AddButton.IsEnabled;
-            set => AddButton.IsEnabled = value;
+            get => (bool)GetValue(AddButtonEnabledProperty);
+            set => SetValue(AddButtonEnabledProperty, value);
         }
 
         /// <summary>
