@@ -25,7 +25,10 @@ namespace PwdMgrSettings
             InitializeComponent();
             shadowFrame = new ShadowFrame(this);
 
-            CommandCancel.InputGestures.Add(new KeyGesture(Key.Enter));
+            if (CommandCancel.InputGestures.Count == 0)
+            {
+                CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            }
         }
 
         public MessageBoxResult DoModal(Window owner, string messageBoxText, MessageBoxButton button, MessageBoxImage icon, string buttonLabel1, string buttonLabel2, int timeout)

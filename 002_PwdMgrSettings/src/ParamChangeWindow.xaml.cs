@@ -119,7 +119,10 @@ namespace PwdMgrSettings
             ParamListView.ItemsSource = PanelItems;
             PanelSubTitle.Visibility = Visibility.Collapsed;
 
-            CommandCancel.InputGestures.Add(new KeyGesture(Key.Enter));
+            if (CommandCancel.InputGestures.Count == 0)
+            {
+                CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            }
         }
 
         public MessageBoxResult DoModal(Window owner, string title, string subTitle, List<ParamItem> list)
