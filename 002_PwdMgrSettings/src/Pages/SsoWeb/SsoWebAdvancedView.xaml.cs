@@ -35,9 +35,11 @@ namespace PwdMgrSettings.Pages.SsoWeb
 			this.Unloaded += new RoutedEventHandler(this.Window_Unloaded);
 			parentModel = view_model;
 			this.DataContext = viewModel;
-			// The gesture is added to a static command on every construction, so each new window
-			// adds one more Escape binding.
-			CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+			// The command is static, so its Escape gesture is added by the first window only.
+			if (CommandCancel.InputGestures.Count == 0)
+			{
+				CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+			}
 		}
 
 		/// <summary>
