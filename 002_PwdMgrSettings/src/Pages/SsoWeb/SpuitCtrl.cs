@@ -57,7 +57,12 @@ namespace PwdMgrSettings.Pages.SsoWeb
 
 				element.Cursor = backupCursor;
 			}
-			catch { }
+			catch(Exception ex)
+			{
+				// Passed on so the caller reports it instead of taking it for an empty pick.
+				Trace.WriteLine(ex.Message);
+				throw;
+			}
 			finally
 			{
 				Mouse.OverrideCursor = null;

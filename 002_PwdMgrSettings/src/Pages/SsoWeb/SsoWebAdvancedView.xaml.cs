@@ -104,6 +104,7 @@ namespace PwdMgrSettings.Pages.SsoWeb
 			// former state is restored in finally.
 			MainWindow.SetWindowState(WindowState.Minimized);
 
+			Exception? error = null;
 			try
 			{
 				var button_ctrl = sender as FrameworkElement;
@@ -128,12 +129,21 @@ namespace PwdMgrSettings.Pages.SsoWeb
 					param.ApplyFromJsonMessage(message);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				System.Diagnostics.Trace.WriteLine(ex.Message, "OnPreviewMouseLeftSpuitButton");
+				error = ex;
+			}
 			finally
 			{
 				MouseCtrl.UpLeftButton();
 				MainWindow.SetWindowState(marginWindowState);
 				MainWindow.ActivateWindow();
+			}
+			// Shown once the windows are restored, so the message is not hidden with them.
+			if (error != null)
+			{
+				MsgBoxWindow.ShowErrorMessage(this, error.Message);
 			}
 		}
 
