@@ -187,6 +187,7 @@ namespace PwdMgrSettings
             catch (Exception ex2)
             {
                 Trace.WriteLine(ex2.Message, "Failed to call LoadOneGateUserData.");
+                MsgBoxWindow.ShowErrorMessage(this, ex2.Message);
                 this.IsEnabled = true;
                 return;
             }
