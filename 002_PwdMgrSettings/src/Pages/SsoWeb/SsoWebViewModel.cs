@@ -81,8 +81,8 @@ namespace PwdMgrSettings.Pages.SsoWeb
             icon_image.Value = string.Empty;
             icon_image_binary.Value = null;
             sso_always.Value = false;
-            // Only bit 128 is set here; any other bits already in option_flags are kept.
-            option_flags.Value |= 128;
+            // A cleared entry starts with bit 128 only.
+            option_flags.Value = 128;
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace PwdMgrSettings.Pages.SsoWeb
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(OnRemoteCertificateValidationCallback);
                 try
                 {
-                    var web = new System.Net.WebClient();
+                    using var web = new System.Net.WebClient();
                     var binary = web.DownloadData(url);
                     icon_image.Value = Convert.ToBase64String(binary);
                 }
