@@ -296,7 +296,7 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 					return;
 				}
                 // The flags come from field visibility. ChangeSettingMode shows a field in
-                // advanced mode only when it copied a parameter value into it.
+                // advanced mode only when a matching parameter exists.
                 bool set_username_flag = SsoParamUserName.Visibility == Visibility.Visible;
                 bool set_password_flag = SsoParamUserPassword.Visibility == Visibility.Visible;
 
@@ -461,18 +461,24 @@ public partial class SsoWebPageEdit : System.Windows.Navigation.PageFunction<str
 				AdvancedStatusIcon.Visibility = Visibility.Visible;
 				Visibility username_visibility = Visibility.Collapsed;
 				Visibility password_visibility = Visibility.Collapsed;
-				// An advanced-mode field is shown only if it was empty and a matching parameter
-				// filled it. A field that already held text stays collapsed.
+				// An advanced-mode field is shown when a matching parameter exists. Only an empty
+				// field is filled from it; a field that already holds text keeps it.
 				foreach(SsoWebViewModel.Param param in viewModel.parameters)
 				{
-					if(param.IsUsername() && SsoParamUserName.Text == string.Empty)
+					if(param.IsUsername())
 					{
-						SsoParamUserName.Text = param.value.Value;
+						if(SsoParamUserName.Text == string.Empty)
+						{
+							SsoParamUserName.Text = param.value.Value;
+						}
 						username_visibility = Visibility.Visible;
 					}
-					if(param.IsPassword() && SsoParamUserPassword.Text == string.Empty)
+					if(param.IsPassword())
 					{
-						SsoParamUserPassword.Text = param.value.Value;
+						if(SsoParamUserPassword.Text == string.Empty)
+						{
+							SsoParamUserPassword.Text = param.value.Value;
+						}
 						password_visibility = Visibility.Visible;
 					}
 				}
