@@ -133,9 +133,9 @@ namespace PwdMgrSettings.Pages.SsoOs
             OsAccountData.AccountInfo copyData = selectedItem.ssoData;
 
             copyData.username = SsoParamUserName.Text;
-            // An empty box means keep the current password, so the stored one is only replaced
-            // when text was entered.
-            if (SsoParamUserPassword.Text.Length > 0)
+            // An empty or hidden box means keep the current password, so the stored one is only
+            // replaced when text was entered in the shown box.
+            if (!SsoPasswordChangeRequired.IsChecked!.Value && SsoParamUserPassword.Text.Length > 0)
             {
                 copyData.password.SetText(SsoParamUserPassword.Text);
             }
