@@ -35,9 +35,11 @@ namespace PwdMgrSettings.Pages.SsoWeb
 			this.Unloaded += new RoutedEventHandler(this.Window_Unloaded);
 			parentModel = view_model;
 			this.DataContext = viewModel;
-			// The gesture is added to a static command on every construction, so each new window
-			// adds one more Escape binding.
-			CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+			// The command is static, so its Escape gesture is added by the first window only.
+			if (CommandCancel.InputGestures.Count == 0)
+			{
+				CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+			}
 		}
 
 		/// <summary>
@@ -102,6 +104,7 @@ namespace PwdMgrSettings.Pages.SsoWeb
 			// former state is restored in finally.
 			MainWindow.SetWindowState(WindowState.Minimized);
 
+			Exception? error = null;
 			try
 			{
 				var button_ctrl = sender as FrameworkElement;
@@ -126,12 +129,21 @@ namespace PwdMgrSettings.Pages.SsoWeb
 					param.ApplyFromJsonMessage(message);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				System.Diagnostics.Trace.WriteLine(ex.Message, "OnPreviewMouseLeftSpuitButton");
+				error = ex;
+			}
 			finally
 			{
 				MouseCtrl.UpLeftButton();
 				MainWindow.SetWindowState(marginWindowState);
 				MainWindow.ActivateWindow();
+			}
+			// Shown once the windows are restored, so the message is not hidden with them.
+			if (error != null)
+			{
+				MsgBoxWindow.ShowErrorMessage(this, error.Message);
 			}
 		}
 
