@@ -110,16 +110,21 @@ public partial class DesktopSsoPage
         System.Diagnostics.Trace.WriteLine("LoadThisData", GetType().Name);
 
         itemList.Clear();
+        IsEnabled = true;
         try {
             SettingsCtrl.GetInstance().GetSsoDesktopPersonalData(out var sso);
-            // The list is copied item by item into itemList. If the load throws, the list stays
-            // empty and the page falls through to the new-item panel.
+            // The list is copied item by item into itemList. If the load throws, the error is
+            // shown and the page is disabled, so no save writes the unread list over the stored
+            // entries.
             var count = sso.Count;
             for(var i = 0; i < count; ++i) {
                 itemList.Add(sso[i]);
             }
         }
-        catch {}
+        catch(Exception ex) {
+            IsEnabled = false;
+            MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+        }
         InitSorter();
 
         ShowPropertyPanel();

@@ -70,6 +70,7 @@ namespace PwdMgrSettings.Pages {
 		private void LoadThisData() {
 			Diag.Trace.WriteLine("LoadThisData", "SsoWinAppPage");
 			itemList.Clear();
+			IsEnabled = true;
 			try {
 				List<SsoAppListItem> itemSettingList;
 				SettingsCtrl.GetInstance().GetSsoMacAppPersonalData(out itemSettingList);
@@ -77,7 +78,11 @@ namespace PwdMgrSettings.Pages {
 					itemList.Add(it);
 				}
 			}
-			catch { }
+			catch (Exception ex) {
+				// The page is disabled so no save writes the unread list over the stored entries.
+				IsEnabled = false;
+				MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+			}
 
 			InitSorter();
 			ShowPropertyPanel();

@@ -119,14 +119,15 @@ namespace PwdMgrSettings.Pages
         #region "Function.Call from init and publics"
 
         /// <summary>
-        /// Reloads the list from stored data. A read failure is swallowed and leaves the list
-        /// empty, so the page then shows the new-item form.
+        /// Reloads the list from stored data. A read failure is reported and leaves the page
+        /// disabled until the next successful load.
         /// </summary>
         private void LoadThisData()
         {
             Trace.WriteLine("LoadThisData", nameof(SsoMobileAppPage));
 
             itemList.Clear();
+            this.IsEnabled = true;
 
             try
             {
@@ -138,7 +139,12 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(tmpItemList[i]);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The page is disabled so no save writes the unread list over the stored entries.
+                this.IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+            }
 
             // Sorting is applied before ShowPropertyPanel, so the default selection of index 0 is
             // the first row in the sorted order.

@@ -117,14 +117,15 @@ namespace PwdMgrSettings.Pages
         #region "Function.Call from init and publics"
 
         /// <summary>
-        /// Any failure while reading is swallowed and the list stays empty, which leads to the
-        /// new-item form.
+        /// A failure while reading is reported and leaves the page disabled until the next
+        /// successful load.
         /// </summary>
         private void LoadThisData()
         {
             Trace.WriteLine("LoadThisData", nameof(SsoRpaAppPage));
 
             itemList.Clear();
+            this.IsEnabled = true;
 
             try
             {
@@ -136,7 +137,12 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(tmpItemList[i]);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The page is disabled so no save writes the unread list over the stored entries.
+                this.IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+            }
 
             // Sort first, so selecting index 0 picks the first row in the sorted order.
             InitSorter();

@@ -80,12 +80,16 @@ namespace PwdMgrSettings.Pages {
 		{
 			Trace.WriteLine("LoadThisData", "SsoWebPage");
 			itemList.Clear();
+			IsEnabled = true;
 			try {
 				SettingsCtrl.GetInstance().GetSsoWebPersonalData(out var items);
 				foreach (var item in items) {
 					itemList.Add(item);
 				}
-			} catch {
+			} catch (Exception ex) {
+				// The page is disabled so no save writes the unread list over the stored entries.
+				IsEnabled = false;
+				MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message, 0);
 			}
 			InitSorter();
 			ShowPropertyPanel();

@@ -98,9 +98,10 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("LoadThisData", "SsoWinAppPage");
 
-            // If reading the settings throws, the list stays empty and the page still initialises,
-            // showing the new-entry page.
+            // If reading the settings throws, the error is shown and the page stays disabled, so
+            // no save writes the unread list over the stored entries.
             itemList.Clear();
+            IsEnabled = true;
             try
             {
                 Data.SettingsCtrl.GetInstance().GetSsoWinAppPersonalData(out var list);
@@ -109,7 +110,13 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(i);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this),
+                    Properties.Resources.RcStrErrorLoadSecureStorage,
+                    ex.Message);
+            }
 
             InitSorter();
             ShowPropertyPanel();
