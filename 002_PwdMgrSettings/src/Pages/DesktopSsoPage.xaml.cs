@@ -35,6 +35,9 @@ public partial class DesktopSsoPage
 
     private bool isInited = false;
 
+    // The last save started; the next one runs after it, so saves end in the order made.
+    private Task lastSave = Task.CompletedTask;
+
     //====================================================================================
     //  コンストラクタ・デストラクタ
     //====================================================================================
@@ -137,16 +140,17 @@ public partial class DesktopSsoPage
     {
         System.Diagnostics.Trace.WriteLine("SaveThisData", GetType().Name);
 
-        await Task.Run(() => {
-            try {
-                List<SsoOsListItem> settings = new List<SsoOsListItem>();
-                {
-                    var cnt = itemList.Count();
-                    for(var i = 0; i < cnt; ++i) {
-                        settings.Add(itemList[i]);
-                    }
-                }
+        // The list is copied on the UI thread, before the worker starts.
+        List<SsoOsListItem> settings = new List<SsoOsListItem>();
+        {
+            var cnt = itemList.Count();
+            for(var i = 0; i < cnt; ++i) {
+                settings.Add(itemList[i]);
+            }
+        }
 
+        await (lastSave = lastSave.ContinueWith(_ => {
+            try {
                 // The data is stored, written out for this category, then reloaded, so the
                 // in-memory settings reflect what was persisted.
                 SettingsCtrl.GetInstance().SetSsoDesktopPersonalData(settings);
@@ -172,7 +176,7 @@ public partial class DesktopSsoPage
                     MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                 });
             }
-        });
+        }, TaskScheduler.Default));
     }
 
     //--------------------------------------------------------------------

@@ -26,6 +26,10 @@ namespace PwdMgrSettings.Pages {
 		private SsoMacAppPageEdit editPage;
 		private SsoAppListItem selectedItem;
 		private bool isInited;
+		/// <summary>
+		/// The last save started; the next one runs after it, so saves end in the order made.
+		/// </summary>
+		private Task lastSave = Task.CompletedTask;
 		/////////////////////////////////////////////////////////////
 		public SsoMacAppPage() {
 			InitializeComponent();
@@ -92,14 +96,14 @@ namespace PwdMgrSettings.Pages {
 		/////////////////////////////////////////////////////////////
 		private async Task SaveThisData() {
 			Diag.Trace.WriteLine("SaveThisData", "SsoWinAppPage");
-			// The worker copies itemList while the UI thread may still be changing it; UI calls
-			// inside go through Dispatcher.Invoke.
-			await Task.Run(() => {
+			// itemList is copied here on the UI thread, before the worker starts; UI calls inside
+			// go through Dispatcher.Invoke.
+			List<SsoAppListItem> itemSettingList = new List<SsoAppListItem>();
+			foreach (var it in itemList) {
+				itemSettingList.Add(it);
+			}
+			await (lastSave = lastSave.ContinueWith(_ => {
 				try {
-					List<SsoAppListItem> itemSettingList = new List<SsoAppListItem>();
-					foreach (var it in itemList) {
-						itemSettingList.Add(it);
-					}
 					SettingsCtrl.GetInstance().SetSsoMacAppPersonalData(itemSettingList);
 
 					// 保存できたので、再読み込みしておく。
@@ -124,7 +128,7 @@ namespace PwdMgrSettings.Pages {
 					}));
 				}
 				return;
-			});
+			}, TaskScheduler.Default));
 		}
 		/////////////////////////////////////////////////////////////
 		private void UpdateListStatus() {

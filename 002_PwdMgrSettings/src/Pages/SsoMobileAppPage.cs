@@ -44,6 +44,11 @@ namespace PwdMgrSettings.Pages
         /// </summary>
         private bool isInited = false;
 
+        /// <summary>
+        /// The last save started; the next one runs after it, so saves end in the order made.
+        /// </summary>
+        private Task lastSave = Task.CompletedTask;
+
         public SsoMobileAppPage()
         {
             this.InitializeComponent();
@@ -161,23 +166,22 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", nameof(SsoMobileAppPage));
 
-            // Runs on a pool thread and is not awaited by callers, so the UI goes on while the
-            // save is in progress. Messages are marshalled back through the Dispatcher.
-            await Task.Run(() =>
+            //Save data
+            List<SsoAppListItem> saveDataList = [];
+
+            // Copies the list on the UI thread, before the worker starts.
+            foreach (var i in itemList)
+            {
+                saveDataList.Add(i);
+            }
+
+            // Runs on a pool thread after the previous save and is not awaited by callers, so the
+            // UI goes on while the save is in progress. Messages are marshalled back through the
+            // Dispatcher.
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    //Save data
-                    List<SsoAppListItem> saveDataList = [];
-
-                    // Copies the list on the worker thread while the UI thread may still change
-                    // it; an edit in the meantime can fail the copy and lands in the generic error
-                    // box.
-                    foreach (var i in itemList)
-                    {
-                        saveDataList.Add(i);
-                    }
-
                     SettingsCtrl.GetInstance().SetSsoMobileAppPersonalData(saveDataList);
                     var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
                     SettingsCtrl.Instance ctrl = SettingsCtrl.GetInstance();
@@ -205,8 +209,7 @@ namespace PwdMgrSettings.Pages
                         MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                     });
                 }
-            }
-            );
+            }, TaskScheduler.Default));
         }
 
         private void UpdateListStatus()

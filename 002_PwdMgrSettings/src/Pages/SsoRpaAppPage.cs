@@ -45,6 +45,11 @@ namespace PwdMgrSettings.Pages
         /// </summary>
         private bool isInited = false;
 
+        /// <summary>
+        /// The last save started; the next one runs after it, so saves end in the order made.
+        /// </summary>
+        private Task lastSave = Task.CompletedTask;
+
         public SsoRpaAppPage()
         {
             this.InitializeComponent();
@@ -158,22 +163,21 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", nameof(SsoRpaAppPage));
 
-            // Callers do not await this; it runs on a pool thread and shows its result through the
-            // Dispatcher.
-            await Task.Run(() =>
+            //Save data
+            List<SsoAppListItem> saveDataList = [];
+
+            // The list is copied on the UI thread, before the worker starts.
+            foreach (var i in itemList)
+            {
+                saveDataList.Add(i);
+            }
+
+            // Callers do not await this; it runs on a pool thread after the previous save and
+            // shows its result through the Dispatcher.
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    //Save data
-                    List<SsoAppListItem> saveDataList = [];
-
-                    // The list is read off the UI thread; a change on the UI thread during the
-                    // copy can throw and is reported as a save failure.
-                    foreach (var i in itemList)
-                    {
-                        saveDataList.Add(i);
-                    }
-
                     SettingsCtrl.GetInstance().SetSsoRpaAppPersonalData(saveDataList);
                     var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.SSO_RPA_APP;
                     SettingsCtrl.Instance ctrl = SettingsCtrl.GetInstance();
@@ -201,8 +205,7 @@ namespace PwdMgrSettings.Pages
                         MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                     });
                 }
-            }
-            );
+            }, TaskScheduler.Default));
         }
 
         private void UpdateListStatus()

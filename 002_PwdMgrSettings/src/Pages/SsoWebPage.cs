@@ -27,6 +27,8 @@ namespace PwdMgrSettings.Pages {
 		SsoWebPageEdit	editPage;
 		SsoWebListItem	selectedItem;
 		bool			isInited;
+		// The last save started; the next one runs after it, so saves end in the order made.
+		Task			lastSave = Task.CompletedTask;
 
 		public SsoWebPage ()
 		{
@@ -100,15 +102,15 @@ namespace PwdMgrSettings.Pages {
 		private async Task SaveThisData ()
 		{
 			Trace.WriteLine("SaveThisData", "SsoWebPage");
-			// Saving runs off the UI thread, so every UI call below is marshalled back through
-			// Dispatcher.Invoke.
-			await Task.Run(() => {
+			// The list is copied here on the UI thread. Saving runs off the UI thread, so every UI
+			// call below is marshalled back through Dispatcher.Invoke.
+			var list = new List<SsoWebListItem>();
+			foreach (SsoWebListItem item in itemList) {
+				list.Add(item);
+			}
+			await (lastSave = lastSave.ContinueWith(_ => {
 				var categoty = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
 				try {
-					var list = new List<SsoWebListItem>();
-					foreach (SsoWebListItem item in itemList) {
-						list.Add(item);
-					}
 					SettingsCtrl.GetInstance().SetSsoWebPersonalData(list);
 					var settings = SettingsCtrl.GetInstance();
 					settings.SaveOneGateUserData(categoty);
@@ -128,7 +130,7 @@ namespace PwdMgrSettings.Pages {
 						MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message, 0);
 					});
 				}
-			});
+			}, TaskScheduler.Default));
 		}
 		
 		private void UpdateListStatus ()

@@ -24,6 +24,8 @@ namespace PwdMgrSettings.Pages
         SsoAppListItem selectedItem = null;
         bool isInited = false;
         List<SsoAppListItem> itemList = new();
+        // The last save started; the next one runs after it, so saves end in the order made.
+        Task lastSave = Task.CompletedTask;
 
         /// <summary>
         /// コンストラクタ
@@ -133,18 +135,18 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", "SsoWinAppPage");
 
-            await Task.Run(() =>
+            // The copy is taken on the UI thread, before the worker starts, so later changes to
+            // itemList do not reach this save.
+            List<SsoAppListItem> pVal = new();
+            foreach(var item in itemList)
+            {
+                pVal.Add(item);
+            }
+
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    // The copy is taken on the worker thread while itemList can still be changed
-                    // on the UI thread by later actions.
-                    List<SsoAppListItem> pVal = new();
-                    foreach(var item in itemList)
-                    {
-                        pVal.Add(item);
-                    }
-
                     Data.SettingsCtrl.GetInstance().SetSsoWinAppPersonalData(pVal);
 
                     // 現在のデータをOneGate設定に保存する
@@ -178,7 +180,7 @@ namespace PwdMgrSettings.Pages
                             ex.Message);
                     });
                 }
-            });
+            }, TaskScheduler.Default));
         }
 
         /// <summary>
