@@ -427,9 +427,10 @@ public partial class DesktopSsoPage
         SaveThisData();
 
         selectedItem = item;
-        ItemListView.SelectedItem = selectedItem;
 
+        // The view holds the new item only after InitSorter, so it is selected after that.
         InitSorter();
+        ItemListView.SelectedItem = selectedItem;
 
         showPage.InitPage(selectedItem);
         SettingPanelFrame.Navigate(showPage, selectedItem);

@@ -289,9 +289,10 @@ namespace PwdMgrSettings.Pages {
 			itemList.Add(newRecord);
 			SaveThisData();
 			selectedItem = newRecord;
-			ItemListView.SelectedItem = selectedItem;
-			// Sorting is reapplied after adding because the plain List does not notify the view.
+			// Sorting is reapplied after adding because the plain List does not notify the view;
+			// the new item can be selected only once the view holds it.
 			InitSorter();
+			ItemListView.SelectedItem = selectedItem;
 			showPage.InitPage(selectedItem);
 			SettingPanelFrame.Navigate(showPage, selectedItem);
 			UpdateListStatus();

@@ -453,11 +453,13 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = newItem;
+
+            // The view holds the new item only after InitSorter, so it is selected after that.
+            InitSorter();
+
             // Setting SelectedItem raises SelectionChanged; selectedItem is already set, so that
             // handler returns without a prompt.
             this.ItemListView.SelectedItem = selectedItem;
-
-            InitSorter();
 
             showPage.InitPage(selectedItem);
             this.SettingPanelFrame.Navigate(showPage, selectedItem);

@@ -442,11 +442,13 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = newItem;
+
+            // The view holds the new item only after InitSorter, so it is selected after that.
+            InitSorter();
+
             // The change in SelectionChanged is ignored because selectedItem already equals the
             // new item.
             this.ItemListView.SelectedItem = selectedItem;
-
-            InitSorter();
 
             showPage.InitPage(selectedItem);
             this.SettingPanelFrame.Navigate(showPage, selectedItem);

@@ -306,8 +306,9 @@ namespace PwdMgrSettings.Pages {
 			itemList.Add(item);
 			_ = SaveThisData();
 			selectedItem = item;
-			ItemListView.SelectedItem = selectedItem;
+			// The view holds the new item only after InitSorter, so it is selected after that.
 			InitSorter();
+			ItemListView.SelectedItem = selectedItem;
 			showPage.InitPage(selectedItem);
 			SettingPanelFrame.Navigate(showPage, selectedItem);
 			UpdateListStatus();

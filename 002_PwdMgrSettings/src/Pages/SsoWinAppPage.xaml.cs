@@ -456,9 +456,10 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = item;
-            ItemListView.SelectedItem = selectedItem;
-            // Re-sorting after the add places the new entry by the current sort order.
+            // Re-sorting after the add places the new entry by the current sort order; only then
+            // does the view hold it, so it is selected after that.
             InitSorter();
+            ItemListView.SelectedItem = selectedItem;
             showPage.InitPage(selectedItem);
             SettingPanelFrame.Navigate(showPage, selectedItem);
             UpdateListStatus();
