@@ -349,6 +349,10 @@ public partial class DesktopSsoPage
         }
         else {
             // 検索ワードにヒットした項目が無い
+            // An open edit is replaced below only if the user agrees; the new page is kept.
+            if(SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+                return;
+            }
             if(itemList.Count < OsAccountData.MAX_REG_COUNT) {
                 // 新規作成 ページ表示
                 selectedItem = null;

@@ -241,6 +241,10 @@ namespace PwdMgrSettings.Pages {
 				if (ItemListView.Items.Count > 0) {
 					ItemListView.SelectedIndex = 0;
 				}
+				// An open edit is replaced below only if the user agrees; a new page is kept.
+				else if (SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+					return;
+				}
 				else if (itemList.Count < AppSsoData.MAX_REG_COUNT) {
 					selectedItem = null;
 					if (SettingPanelFrame.Content != newPage) {

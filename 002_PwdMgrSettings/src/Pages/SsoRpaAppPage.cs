@@ -378,6 +378,13 @@ namespace PwdMgrSettings.Pages
                 }
                 else
                 {
+                    // An open edit is replaced below only if the user agrees; a new-item form is
+                    // kept.
+                    if (this.SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem())
+                    {
+                        return;
+                    }
+
                     if (itemList.Count < AppSsoData.MAX_REG_COUNT)
                     {
                         selectedItem = null;

@@ -250,6 +250,11 @@ namespace PwdMgrSettings.Pages {
 				if (ItemListView.Items.Count > 0) {
 					ItemListView.SelectedIndex = 0;
 				} else {
+					// An open edit is replaced below only if the user agrees; the new-item panel is
+					// kept.
+					if (SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+						return;
+					}
 					if (itemList.Count < WebSsoData.MAX_REG_COUNT) {
 						selectedItem = null;
 						// If the new-item panel is already showing, it is left alone so its input

@@ -369,6 +369,13 @@ namespace PwdMgrSettings.Pages
                     ItemListView.SelectedIndex = 0;
                     return;
                 }
+                // An open edit is replaced below only if the user agrees; the new-entry page is
+                // kept.
+                if (Object.ReferenceEquals(newPage, SettingPanelFrame.Content) == false
+                    && CanLeaveCurrentItem() == false)
+                {
+                    return;
+                }
                 // 登録できるアイテムがある場合は、
                 // 追加ページに転移する
                 if (itemList.Count < PwdMgrCsCore.Data.AppSsoData.MAX_REG_COUNT)
