@@ -154,11 +154,10 @@ namespace PwdMgrSettings.Pages {
 				SettingPanelFrame.Navigate(showPage, selectedItem);
 			} else {
 				SsoWebListItem item = null;
-				// With never-saved sites shown, this takes the first item in stored order.
-				// Otherwise it takes the first item in the current sorted and filtered view that
-				// was saved.
+				// With never-saved sites shown, this takes the first item in the current sorted and
+				// filtered view. Otherwise it takes the first item in that view that was saved.
 				if (ShowNeverSavedWebSite.IsChecked.Value) {
-					item = itemList.Count > 0 ? itemList[0] : null;
+					item = ItemListView.Items.Count > 0 ? (SsoWebListItem)ItemListView.Items[0] : null;
 				} else {
 					foreach (SsoWebListItem listitem in ItemListView.Items) {
 						if (!listitem.ssoData.personal_settings.never_saved_sso_params) {
