@@ -35,6 +35,9 @@ public partial class DesktopSsoPage
 
     private bool isInited = false;
 
+    // The last save started; the next one runs after it, so saves end in the order made.
+    private Task lastSave = Task.CompletedTask;
+
     //====================================================================================
     //  コンストラクタ・デストラクタ
     //====================================================================================
@@ -110,16 +113,21 @@ public partial class DesktopSsoPage
         System.Diagnostics.Trace.WriteLine("LoadThisData", GetType().Name);
 
         itemList.Clear();
+        IsEnabled = true;
         try {
             SettingsCtrl.GetInstance().GetSsoDesktopPersonalData(out var sso);
-            // The list is copied item by item into itemList. If the load throws, the list stays
-            // empty and the page falls through to the new-item panel.
+            // The list is copied item by item into itemList. If the load throws, the error is
+            // shown and the page is disabled, so no save writes the unread list over the stored
+            // entries.
             var count = sso.Count;
             for(var i = 0; i < count; ++i) {
                 itemList.Add(sso[i]);
             }
         }
-        catch {}
+        catch(Exception ex) {
+            IsEnabled = false;
+            MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+        }
         InitSorter();
 
         ShowPropertyPanel();
@@ -132,16 +140,17 @@ public partial class DesktopSsoPage
     {
         System.Diagnostics.Trace.WriteLine("SaveThisData", GetType().Name);
 
-        await Task.Run(() => {
-            try {
-                List<SsoOsListItem> settings = new List<SsoOsListItem>();
-                {
-                    var cnt = itemList.Count();
-                    for(var i = 0; i < cnt; ++i) {
-                        settings.Add(itemList[i]);
-                    }
-                }
+        // The list is copied on the UI thread, before the worker starts.
+        List<SsoOsListItem> settings = new List<SsoOsListItem>();
+        {
+            var cnt = itemList.Count();
+            for(var i = 0; i < cnt; ++i) {
+                settings.Add(itemList[i]);
+            }
+        }
 
+        await (lastSave = lastSave.ContinueWith(_ => {
+            try {
                 // The data is stored, written out for this category, then reloaded, so the
                 // in-memory settings reflect what was persisted.
                 SettingsCtrl.GetInstance().SetSsoDesktopPersonalData(settings);
@@ -167,7 +176,7 @@ public partial class DesktopSsoPage
                     MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                 });
             }
-        });
+        }, TaskScheduler.Default));
     }
 
     //--------------------------------------------------------------------
@@ -340,6 +349,10 @@ public partial class DesktopSsoPage
         }
         else {
             // 検索ワードにヒットした項目が無い
+            // An open edit is replaced below only if the user agrees; the new page is kept.
+            if(SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+                return;
+            }
             if(itemList.Count < OsAccountData.MAX_REG_COUNT) {
                 // 新規作成 ページ表示
                 selectedItem = null;
@@ -418,9 +431,10 @@ public partial class DesktopSsoPage
         SaveThisData();
 
         selectedItem = item;
-        ItemListView.SelectedItem = selectedItem;
 
+        // The view holds the new item only after InitSorter, so it is selected after that.
         InitSorter();
+        ItemListView.SelectedItem = selectedItem;
 
         showPage.InitPage(selectedItem);
         SettingPanelFrame.Navigate(showPage, selectedItem);

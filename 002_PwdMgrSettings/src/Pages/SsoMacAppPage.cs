@@ -26,6 +26,10 @@ namespace PwdMgrSettings.Pages {
 		private SsoMacAppPageEdit editPage;
 		private SsoAppListItem selectedItem;
 		private bool isInited;
+		/// <summary>
+		/// The last save started; the next one runs after it, so saves end in the order made.
+		/// </summary>
+		private Task lastSave = Task.CompletedTask;
 		/////////////////////////////////////////////////////////////
 		public SsoMacAppPage() {
 			InitializeComponent();
@@ -70,6 +74,7 @@ namespace PwdMgrSettings.Pages {
 		private void LoadThisData() {
 			Diag.Trace.WriteLine("LoadThisData", "SsoWinAppPage");
 			itemList.Clear();
+			IsEnabled = true;
 			try {
 				List<SsoAppListItem> itemSettingList;
 				SettingsCtrl.GetInstance().GetSsoMacAppPersonalData(out itemSettingList);
@@ -77,7 +82,11 @@ namespace PwdMgrSettings.Pages {
 					itemList.Add(it);
 				}
 			}
-			catch { }
+			catch (Exception ex) {
+				// The page is disabled so no save writes the unread list over the stored entries.
+				IsEnabled = false;
+				MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+			}
 
 			InitSorter();
 			ShowPropertyPanel();
@@ -87,14 +96,14 @@ namespace PwdMgrSettings.Pages {
 		/////////////////////////////////////////////////////////////
 		private async Task SaveThisData() {
 			Diag.Trace.WriteLine("SaveThisData", "SsoWinAppPage");
-			// The worker copies itemList while the UI thread may still be changing it; UI calls
-			// inside go through Dispatcher.Invoke.
-			await Task.Run(() => {
+			// itemList is copied here on the UI thread, before the worker starts; UI calls inside
+			// go through Dispatcher.Invoke.
+			List<SsoAppListItem> itemSettingList = new List<SsoAppListItem>();
+			foreach (var it in itemList) {
+				itemSettingList.Add(it);
+			}
+			await (lastSave = lastSave.ContinueWith(_ => {
 				try {
-					List<SsoAppListItem> itemSettingList = new List<SsoAppListItem>();
-					foreach (var it in itemList) {
-						itemSettingList.Add(it);
-					}
 					SettingsCtrl.GetInstance().SetSsoMacAppPersonalData(itemSettingList);
 
 					// 保存できたので、再読み込みしておく。
@@ -119,7 +128,7 @@ namespace PwdMgrSettings.Pages {
 					}));
 				}
 				return;
-			});
+			}, TaskScheduler.Default));
 		}
 		/////////////////////////////////////////////////////////////
 		private void UpdateListStatus() {
@@ -232,6 +241,10 @@ namespace PwdMgrSettings.Pages {
 				if (ItemListView.Items.Count > 0) {
 					ItemListView.SelectedIndex = 0;
 				}
+				// An open edit is replaced below only if the user agrees; a new page is kept.
+				else if (SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+					return;
+				}
 				else if (itemList.Count < AppSsoData.MAX_REG_COUNT) {
 					selectedItem = null;
 					if (SettingPanelFrame.Content != newPage) {
@@ -280,9 +293,10 @@ namespace PwdMgrSettings.Pages {
 			itemList.Add(newRecord);
 			SaveThisData();
 			selectedItem = newRecord;
-			ItemListView.SelectedItem = selectedItem;
-			// Sorting is reapplied after adding because the plain List does not notify the view.
+			// Sorting is reapplied after adding because the plain List does not notify the view;
+			// the new item can be selected only once the view holds it.
 			InitSorter();
+			ItemListView.SelectedItem = selectedItem;
 			showPage.InitPage(selectedItem);
 			SettingPanelFrame.Navigate(showPage, selectedItem);
 			UpdateListStatus();

@@ -44,6 +44,11 @@ namespace PwdMgrSettings.Pages
         /// </summary>
         private bool isInited = false;
 
+        /// <summary>
+        /// The last save started; the next one runs after it, so saves end in the order made.
+        /// </summary>
+        private Task lastSave = Task.CompletedTask;
+
         public SsoMobileAppPage()
         {
             this.InitializeComponent();
@@ -119,14 +124,15 @@ namespace PwdMgrSettings.Pages
         #region "Function.Call from init and publics"
 
         /// <summary>
-        /// Reloads the list from stored data. A read failure is swallowed and leaves the list
-        /// empty, so the page then shows the new-item form.
+        /// Reloads the list from stored data. A read failure is reported and leaves the page
+        /// disabled until the next successful load.
         /// </summary>
         private void LoadThisData()
         {
             Trace.WriteLine("LoadThisData", nameof(SsoMobileAppPage));
 
             itemList.Clear();
+            this.IsEnabled = true;
 
             try
             {
@@ -138,7 +144,12 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(tmpItemList[i]);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The page is disabled so no save writes the unread list over the stored entries.
+                this.IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+            }
 
             // Sorting is applied before ShowPropertyPanel, so the default selection of index 0 is
             // the first row in the sorted order.
@@ -155,23 +166,22 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", nameof(SsoMobileAppPage));
 
-            // Runs on a pool thread and is not awaited by callers, so the UI goes on while the
-            // save is in progress. Messages are marshalled back through the Dispatcher.
-            await Task.Run(() =>
+            //Save data
+            List<SsoAppListItem> saveDataList = [];
+
+            // Copies the list on the UI thread, before the worker starts.
+            foreach (var i in itemList)
+            {
+                saveDataList.Add(i);
+            }
+
+            // Runs on a pool thread after the previous save and is not awaited by callers, so the
+            // UI goes on while the save is in progress. Messages are marshalled back through the
+            // Dispatcher.
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    //Save data
-                    List<SsoAppListItem> saveDataList = [];
-
-                    // Copies the list on the worker thread while the UI thread may still change
-                    // it; an edit in the meantime can fail the copy and lands in the generic error
-                    // box.
-                    foreach (var i in itemList)
-                    {
-                        saveDataList.Add(i);
-                    }
-
                     SettingsCtrl.GetInstance().SetSsoMobileAppPersonalData(saveDataList);
                     var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_APP_SSO;
                     SettingsCtrl.Instance ctrl = SettingsCtrl.GetInstance();
@@ -199,8 +209,7 @@ namespace PwdMgrSettings.Pages
                         MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                     });
                 }
-            }
-            );
+            }, TaskScheduler.Default));
         }
 
         private void UpdateListStatus()
@@ -379,6 +388,13 @@ namespace PwdMgrSettings.Pages
                 }
                 else
                 {
+                    // An open edit is replaced below only if the user agrees; a new-item form is
+                    // kept.
+                    if (this.SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem())
+                    {
+                        return;
+                    }
+
                     if (itemList.Count < AppSsoData.MAX_REG_COUNT)
                     {
                         selectedItem = null;
@@ -444,11 +460,13 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = newItem;
+
+            // The view holds the new item only after InitSorter, so it is selected after that.
+            InitSorter();
+
             // Setting SelectedItem raises SelectionChanged; selectedItem is already set, so that
             // handler returns without a prompt.
             this.ItemListView.SelectedItem = selectedItem;
-
-            InitSorter();
 
             showPage.InitPage(selectedItem);
             this.SettingPanelFrame.Navigate(showPage, selectedItem);

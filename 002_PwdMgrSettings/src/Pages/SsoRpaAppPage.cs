@@ -45,6 +45,11 @@ namespace PwdMgrSettings.Pages
         /// </summary>
         private bool isInited = false;
 
+        /// <summary>
+        /// The last save started; the next one runs after it, so saves end in the order made.
+        /// </summary>
+        private Task lastSave = Task.CompletedTask;
+
         public SsoRpaAppPage()
         {
             this.InitializeComponent();
@@ -117,14 +122,15 @@ namespace PwdMgrSettings.Pages
         #region "Function.Call from init and publics"
 
         /// <summary>
-        /// Any failure while reading is swallowed and the list stays empty, which leads to the
-        /// new-item form.
+        /// A failure while reading is reported and leaves the page disabled until the next
+        /// successful load.
         /// </summary>
         private void LoadThisData()
         {
             Trace.WriteLine("LoadThisData", nameof(SsoRpaAppPage));
 
             itemList.Clear();
+            this.IsEnabled = true;
 
             try
             {
@@ -136,7 +142,12 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(tmpItemList[i]);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The page is disabled so no save writes the unread list over the stored entries.
+                this.IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message);
+            }
 
             // Sort first, so selecting index 0 picks the first row in the sorted order.
             InitSorter();
@@ -152,22 +163,21 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", nameof(SsoRpaAppPage));
 
-            // Callers do not await this; it runs on a pool thread and shows its result through the
-            // Dispatcher.
-            await Task.Run(() =>
+            //Save data
+            List<SsoAppListItem> saveDataList = [];
+
+            // The list is copied on the UI thread, before the worker starts.
+            foreach (var i in itemList)
+            {
+                saveDataList.Add(i);
+            }
+
+            // Callers do not await this; it runs on a pool thread after the previous save and
+            // shows its result through the Dispatcher.
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    //Save data
-                    List<SsoAppListItem> saveDataList = [];
-
-                    // The list is read off the UI thread; a change on the UI thread during the
-                    // copy can throw and is reported as a save failure.
-                    foreach (var i in itemList)
-                    {
-                        saveDataList.Add(i);
-                    }
-
                     SettingsCtrl.GetInstance().SetSsoRpaAppPersonalData(saveDataList);
                     var saveDataCategory = UserSettingsCtrl.DATA_CATEGORY.SSO_RPA_APP;
                     SettingsCtrl.Instance ctrl = SettingsCtrl.GetInstance();
@@ -195,8 +205,7 @@ namespace PwdMgrSettings.Pages
                         MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message);
                     });
                 }
-            }
-            );
+            }, TaskScheduler.Default));
         }
 
         private void UpdateListStatus()
@@ -369,6 +378,13 @@ namespace PwdMgrSettings.Pages
                 }
                 else
                 {
+                    // An open edit is replaced below only if the user agrees; a new-item form is
+                    // kept.
+                    if (this.SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem())
+                    {
+                        return;
+                    }
+
                     if (itemList.Count < AppSsoData.MAX_REG_COUNT)
                     {
                         selectedItem = null;
@@ -433,11 +449,13 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = newItem;
+
+            // The view holds the new item only after InitSorter, so it is selected after that.
+            InitSorter();
+
             // The change in SelectionChanged is ignored because selectedItem already equals the
             // new item.
             this.ItemListView.SelectedItem = selectedItem;
-
-            InitSorter();
 
             showPage.InitPage(selectedItem);
             this.SettingPanelFrame.Navigate(showPage, selectedItem);

@@ -27,6 +27,8 @@ namespace PwdMgrSettings.Pages {
 		SsoWebPageEdit	editPage;
 		SsoWebListItem	selectedItem;
 		bool			isInited;
+		// The last save started; the next one runs after it, so saves end in the order made.
+		Task			lastSave = Task.CompletedTask;
 
 		public SsoWebPage ()
 		{
@@ -80,12 +82,16 @@ namespace PwdMgrSettings.Pages {
 		{
 			Trace.WriteLine("LoadThisData", "SsoWebPage");
 			itemList.Clear();
+			IsEnabled = true;
 			try {
 				SettingsCtrl.GetInstance().GetSsoWebPersonalData(out var items);
 				foreach (var item in items) {
 					itemList.Add(item);
 				}
-			} catch {
+			} catch (Exception ex) {
+				// The page is disabled so no save writes the unread list over the stored entries.
+				IsEnabled = false;
+				MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorLoadSecureStorage, ex.Message, 0);
 			}
 			InitSorter();
 			ShowPropertyPanel();
@@ -96,15 +102,15 @@ namespace PwdMgrSettings.Pages {
 		private async Task SaveThisData ()
 		{
 			Trace.WriteLine("SaveThisData", "SsoWebPage");
-			// Saving runs off the UI thread, so every UI call below is marshalled back through
-			// Dispatcher.Invoke.
-			await Task.Run(() => {
+			// The list is copied here on the UI thread. Saving runs off the UI thread, so every UI
+			// call below is marshalled back through Dispatcher.Invoke.
+			var list = new List<SsoWebListItem>();
+			foreach (SsoWebListItem item in itemList) {
+				list.Add(item);
+			}
+			await (lastSave = lastSave.ContinueWith(_ => {
 				var categoty = UserSettingsCtrl.DATA_CATEGORY.PERSONAL_WEB_SSO;
 				try {
-					var list = new List<SsoWebListItem>();
-					foreach (SsoWebListItem item in itemList) {
-						list.Add(item);
-					}
 					SettingsCtrl.GetInstance().SetSsoWebPersonalData(list);
 					var settings = SettingsCtrl.GetInstance();
 					settings.SaveOneGateUserData(categoty);
@@ -124,7 +130,7 @@ namespace PwdMgrSettings.Pages {
 						MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this), Properties.Resources.RcStrErrorMsgFailedToSaveData, ex.Message, 0);
 					});
 				}
-			});
+			}, TaskScheduler.Default));
 		}
 		
 		private void UpdateListStatus ()
@@ -148,11 +154,10 @@ namespace PwdMgrSettings.Pages {
 				SettingPanelFrame.Navigate(showPage, selectedItem);
 			} else {
 				SsoWebListItem item = null;
-				// With never-saved sites shown, this takes the first item in stored order.
-				// Otherwise it takes the first item in the current sorted and filtered view that
-				// was saved.
+				// With never-saved sites shown, this takes the first item in the current sorted and
+				// filtered view. Otherwise it takes the first item in that view that was saved.
 				if (ShowNeverSavedWebSite.IsChecked.Value) {
-					item = itemList.Count > 0 ? itemList[0] : null;
+					item = ItemListView.Items.Count > 0 ? (SsoWebListItem)ItemListView.Items[0] : null;
 				} else {
 					foreach (SsoWebListItem listitem in ItemListView.Items) {
 						if (!listitem.ssoData.personal_settings.never_saved_sso_params) {
@@ -244,6 +249,11 @@ namespace PwdMgrSettings.Pages {
 				if (ItemListView.Items.Count > 0) {
 					ItemListView.SelectedIndex = 0;
 				} else {
+					// An open edit is replaced below only if the user agrees; the new-item panel is
+					// kept.
+					if (SettingPanelFrame.Content != newPage && !CanLeaveCurrentItem()) {
+						return;
+					}
 					if (itemList.Count < WebSsoData.MAX_REG_COUNT) {
 						selectedItem = null;
 						// If the new-item panel is already showing, it is left alone so its input
@@ -300,8 +310,9 @@ namespace PwdMgrSettings.Pages {
 			itemList.Add(item);
 			_ = SaveThisData();
 			selectedItem = item;
-			ItemListView.SelectedItem = selectedItem;
+			// The view holds the new item only after InitSorter, so it is selected after that.
 			InitSorter();
+			ItemListView.SelectedItem = selectedItem;
 			showPage.InitPage(selectedItem);
 			SettingPanelFrame.Navigate(showPage, selectedItem);
 			UpdateListStatus();

@@ -24,6 +24,8 @@ namespace PwdMgrSettings.Pages
         SsoAppListItem selectedItem = null;
         bool isInited = false;
         List<SsoAppListItem> itemList = new();
+        // The last save started; the next one runs after it, so saves end in the order made.
+        Task lastSave = Task.CompletedTask;
 
         /// <summary>
         /// コンストラクタ
@@ -98,9 +100,10 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("LoadThisData", "SsoWinAppPage");
 
-            // If reading the settings throws, the list stays empty and the page still initialises,
-            // showing the new-entry page.
+            // If reading the settings throws, the error is shown and the page stays disabled, so
+            // no save writes the unread list over the stored entries.
             itemList.Clear();
+            IsEnabled = true;
             try
             {
                 Data.SettingsCtrl.GetInstance().GetSsoWinAppPersonalData(out var list);
@@ -109,7 +112,13 @@ namespace PwdMgrSettings.Pages
                     itemList.Add(i);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                IsEnabled = false;
+                MsgBoxWindow.ShowErrorMessage(Window.GetWindow(this),
+                    Properties.Resources.RcStrErrorLoadSecureStorage,
+                    ex.Message);
+            }
 
             InitSorter();
             ShowPropertyPanel();
@@ -126,18 +135,18 @@ namespace PwdMgrSettings.Pages
         {
             Trace.WriteLine("SaveThisData", "SsoWinAppPage");
 
-            await Task.Run(() =>
+            // The copy is taken on the UI thread, before the worker starts, so later changes to
+            // itemList do not reach this save.
+            List<SsoAppListItem> pVal = new();
+            foreach(var item in itemList)
+            {
+                pVal.Add(item);
+            }
+
+            await (lastSave = lastSave.ContinueWith(_ =>
             {
                 try
                 {
-                    // The copy is taken on the worker thread while itemList can still be changed
-                    // on the UI thread by later actions.
-                    List<SsoAppListItem> pVal = new();
-                    foreach(var item in itemList)
-                    {
-                        pVal.Add(item);
-                    }
-
                     Data.SettingsCtrl.GetInstance().SetSsoWinAppPersonalData(pVal);
 
                     // 現在のデータをOneGate設定に保存する
@@ -171,7 +180,7 @@ namespace PwdMgrSettings.Pages
                             ex.Message);
                     });
                 }
-            });
+            }, TaskScheduler.Default));
         }
 
         /// <summary>
@@ -360,6 +369,13 @@ namespace PwdMgrSettings.Pages
                     ItemListView.SelectedIndex = 0;
                     return;
                 }
+                // An open edit is replaced below only if the user agrees; the new-entry page is
+                // kept.
+                if (Object.ReferenceEquals(newPage, SettingPanelFrame.Content) == false
+                    && CanLeaveCurrentItem() == false)
+                {
+                    return;
+                }
                 // 登録できるアイテムがある場合は、
                 // 追加ページに転移する
                 if (itemList.Count < PwdMgrCsCore.Data.AppSsoData.MAX_REG_COUNT)
@@ -447,9 +463,10 @@ namespace PwdMgrSettings.Pages
             SaveThisData();
 
             selectedItem = item;
-            ItemListView.SelectedItem = selectedItem;
-            // Re-sorting after the add places the new entry by the current sort order.
+            // Re-sorting after the add places the new entry by the current sort order; only then
+            // does the view hold it, so it is selected after that.
             InitSorter();
+            ItemListView.SelectedItem = selectedItem;
             showPage.InitPage(selectedItem);
             SettingPanelFrame.Navigate(showPage, selectedItem);
             UpdateListStatus();
