@@ -154,9 +154,11 @@ namespace PwdMgrSettings.Controls
             {
                 return;
             }
-            if (this.MaxTextLength > 0 && text.Length > this.MaxTextLength)
+            // Clipped to the room left beside the text that stays.
+            var room = this.MaxTextLength - (this.TextBoxField.Text.Length - this.TextBoxField.SelectionLength);
+            if (this.MaxTextLength > 0 && text.Length > room)
             {
-                text = text.Substring(0, this.MaxTextLength);
+                text = text.Substring(0, System.Math.Max(room, 0));
             }
             this.TextBoxField.SelectedText = text;
             // Moves the caret past the inserted text, then cancels the default paste so the text

@@ -69,7 +69,11 @@ namespace PwdMgrSettings.Pages.SsoApp
             this.DataContext = this.viewModel;
 
             // キャンセルコマンドにキーを追加
-            CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            // The command is static, so it gets its gesture once.
+            if (CommandCancel.InputGestures.Count == 0)
+            {
+                CommandCancel.InputGestures.Add(new KeyGesture(Key.Escape));
+            }
         }
 
         //////////////////////////////////////////////////////////////
